@@ -1,0 +1,25 @@
+using System;
+using System.Data.SqlClient;
+using System.Data.SqlTypes;
+using System.Xml.Serialization;
+using System.Data.SQLite;
+using System.Drawing.Imaging;
+using System.Windows.Forms;
+
+using System.Security.Cryptography;
+using Microsoft.Win32;
+using System.ServiceProcess;
+using Newtonsoft.Json;
+
+namespace Bindings {
+    /// <summary>
+    /// Seq defaults to 0 and has no checks, so duplicate or negative positions are possible and
+    /// ordering is left to callers.
+    /// </summary>
+    public class PlaylistItem
+    {
+        public string ClipID { get; set; }
+        public string Type { get; set; }
+        public int Seq { get; set; }
+    }
+}
