@@ -1,15 +1,10 @@
 using System;
-using System.Data.SqlClient;
 using System.Data.SqlTypes;
 using System.Xml.Serialization;
-using System.Data.SQLite;
 using System.Drawing.Imaging;
-using System.Windows.Forms;
 
 using System.Security.Cryptography;
 using Microsoft.Win32;
-using System.ServiceProcess;
-using Newtonsoft.Json;
 
 namespace Bindings {
     /// <summary>

@@ -1,7 +1,4 @@
 using System;
-using System.Windows.Forms;
-using Newtonsoft.Json;
-using System.Data.SQLite;
 
 namespace Bindings
 {

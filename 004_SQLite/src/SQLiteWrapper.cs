@@ -46,7 +46,10 @@ namespace SQLite
                     "Data Source=" + path + ";" +
                     "Version=3;" +
                     "New=False;" +
-                    "Compress=True;"
+                    "Compress=True;" +
+                    // The native SQLite enforces foreign keys by default; the tables' links are
+                    // kept by the callers (a zone row goes before its layout links).
+                    "Foreign Keys=False;"
                     );
                 if (m_connection != null)
                 {
