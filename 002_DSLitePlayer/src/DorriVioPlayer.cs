@@ -1,4 +1,3 @@
-using DS_Lite_Player.DataDescription;
 using SQLite;
 using Misc;
 using Utility;

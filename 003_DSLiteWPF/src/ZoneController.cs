@@ -423,7 +423,7 @@ namespace DS_Lite_WPF
         private string GetMarqueeVariables(MeterialItem item)
         {
             //String(255) Foreground | String(255) Background | Int32 Direction | String(255) FontFamily | Int32 FontSize | Boolean(1/0) IsBold |
-            //Boolean(1/0) IsItalic | Boolean(1/0) IsStrikeThrough | Boolean(1/0) IsUnderline | Int32 Speed | String(1024) MarqueeText
+            //Boolean(1/0) IsItalic | Boolean(1/0) IsStrikeThrough | Boolean(1/0) IsUnderline | Int32 Speed | Base64 MarqueeText
             StringBuilder marqueeVariables = new StringBuilder();
             marqueeVariables.Append(item.Foreground);
             marqueeVariables.Append("&");
@@ -445,7 +445,8 @@ namespace DS_Lite_WPF
             marqueeVariables.Append("&");
             marqueeVariables.Append(item.Speed);
             marqueeVariables.Append("&");
-            marqueeVariables.Append(item.MarqueeText);
+            // The text goes Base64-encoded, as the player's marquee reads it.
+            marqueeVariables.Append(Convert.ToBase64String(Encoding.UTF8.GetBytes(item.MarqueeText)));
 
             return marqueeVariables.ToString();
         }
