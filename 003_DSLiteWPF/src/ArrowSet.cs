@@ -1,7 +1,4 @@
 using System.Net.NetworkInformation;
-using System.Runtime.Remoting;
-using System.Runtime.Remoting.Channels;
-using System.Runtime.Remoting.Channels.Ipc;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Xml.Schema;

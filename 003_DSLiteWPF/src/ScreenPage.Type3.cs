@@ -7,10 +7,10 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Shapes;
 
-using DS_Lite_WPF.Bindings;
-using DS_Lite_WPF.Misc;
-using DS_Lite_WPF.SQLite;
-using DS_Lite_WPF.Utility;
+using Bindings;
+using Misc;
+using SQLite;
+using Utility;
 
 namespace DS_Lite_WPF
 {

@@ -1,8 +1,5 @@
 using System;
 using System.Net.NetworkInformation;
-using System.Runtime.Remoting;
-using System.Runtime.Remoting.Channels;
-using System.Runtime.Remoting.Channels.Ipc;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Xml.Schema;

@@ -5,7 +5,7 @@ namespace Utility
     public static class FileUtility
     {
         /// <summary>
-        /// The stored media type of a file by its extension: "video" (mp4, wmv, avi, mpg, mpeg),
+        /// The stored media type of a file by its extension: "video" (mp4, wm, wmv, avi, mpg, mpeg),
         /// "image" (jpg, jpeg, png, gif, tif, tiff, bmp), otherwise "unknown".
         /// </summary>
         public static string FileNameToDsType(string fileName)
@@ -13,6 +13,7 @@ namespace Utility
             switch ((Path.GetExtension(fileName) ?? "").ToLowerInvariant())
             {
                 case ".mp4":
+                case ".wm":
                 case ".wmv":
                 case ".avi":
                 case ".mpg":

@@ -24,6 +24,7 @@ namespace DSLite.Tests
         [Theory]
         [InlineData("clip.MP4", "video")]
         [InlineData("clip.wmv", "video")]
+        [InlineData("clip.wm", "video")]
         [InlineData("clip.avi", "video")]
         [InlineData("clip.mpeg", "video")]
         [InlineData("photo.JPG", "image")]
