@@ -680,7 +680,7 @@ namespace DS_Lite_WPF
                 List<PlaylistItem> itemList = new List<PlaylistItem>();
                 
                 // If the playlist cannot be read, nothing is deleted.
-                if (DSLiteDatabaseAPI.GetPlaylistByZoneID(guid, out itemList) != 0)
+                if (DSLiteDatabaseAPI.GetPlaylistByZoneID(guid, ref itemList) != 0)
                 {
                     if (CurrentLogger != null)
                         CurrentLogger.Append(String.Format("[ScreenPage] [DeleteZone] {0}", DSLiteDatabaseAPI.ErrorMessage));

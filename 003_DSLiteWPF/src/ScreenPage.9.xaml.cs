@@ -556,6 +556,9 @@ namespace DS_Lite_WPF
             button_add_marquee.Click += button_add_marquee_Click;
             grid_meterial = new Grid();
             ListBox_meterial = new ReorderableListBox();
+            ListBox_meterial.ItemsReordered += ListBox_meterial_ItemsReordered;
+            ListBox_meterial.GotMouseCapture += ListBox_meterial_GotMouseCapture;
+            ListBox_meterial.KeyDown += ListBox_meterial_KeyDown;
             ListBox_SelectedItems_meterial = new ListBox();
             label_playlist_property = new Label();
 
@@ -604,6 +607,7 @@ namespace DS_Lite_WPF
             radioButton_layout_zone_stretch = new RadioButton();
             radioButton_layout_zone_stretch.Checked += radioButton_layout_zone_stretch_Checked;
 
+            PlaceControls();
             Content = grid_screen_main;
         }
     }

@@ -767,10 +767,11 @@ namespace DS_Lite_WPF
             {
                 IsItemPreviewing = false;
 
-                // Join waits until the worker has ended before the reference is dropped. A new
-                // PreviewItem therefore never overlaps an old thread.
-                m_itemThread.Abort();
-                m_itemThread.Join();
+                // The cleared flag ends the worker's loop, and Join waits until it has ended
+                // before the reference is dropped. A new PreviewItem therefore never overlaps an
+                // old thread. The wait keeps running the dispatcher, where the worker may be
+                // waiting in Dispatcher.Invoke.
+                JoinWithDispatcher(m_itemThread);
                 m_itemThread = null;
             }
         }
@@ -1088,6 +1089,14 @@ namespace DS_Lite_WPF
             }
         }
                
+        private void JoinWithDispatcher(Thread thread)
+        {
+            while (!thread.Join(50))
+            {
+                Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() => { }));
+            }
+        }
+
         public void StopPreviewPlaylist()
         {
             if (IsZonePreviewing)
@@ -1096,8 +1105,7 @@ namespace DS_Lite_WPF
 
                 // Join waits for the worker to end before the index and current item are reset.
                 // The next start therefore begins from the first item.
-                m_zoneThread.Abort();
-                m_zoneThread.Join();
+                JoinWithDispatcher(m_zoneThread);
                 m_zoneThread = null;
 
                 CurrentIndex = 0;
