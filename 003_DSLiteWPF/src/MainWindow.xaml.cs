@@ -44,6 +44,7 @@ namespace DS_Lite_WPF
                     }
 
                     Server = "license.signage-vendor.example";
+                    ReadServerSetting();
 
                     if (Directory.Exists(string.Format(@"{0}\Thumbnail", AppDomain.CurrentDomain.BaseDirectory)) == false)
                     {
@@ -138,6 +139,26 @@ namespace DS_Lite_WPF
 
             DBPath = dbPath;
             return 0;
+        }
+
+        /// <summary>
+        /// Reads server.ini lines of the form key=value, as lang.ini is read: the key "server"
+        /// names the licence server (host or host:port). Without the file the default stays.
+        /// </summary>
+        private void ReadServerSetting()
+        {
+            string settingFilename = string.Format(@"{0}\server.ini", AppDomain.CurrentDomain.BaseDirectory);
+            if (File.Exists(settingFilename))
+            {
+                foreach (string line in File.ReadAllLines(settingFilename))
+                {
+                    string[] settings = line.Split(new char[] { '=' });
+                    if (settings[0].Trim().ToLower() == "server" && settings.Length > 1)
+                    {
+                        Server = settings[1].Trim();
+                    }
+                }
+            }
         }
 
         /// <summary>
