@@ -100,7 +100,6 @@ namespace DS_Lite_WPF
             {
                 return;
             }
-            m_primary.Status = "edit";
             m_screenList.ItemsSource = new[] { m_primary, m_extend };
             m_screenList.SelectedIndex = 0;
             m_open.IsEnabled = true;
