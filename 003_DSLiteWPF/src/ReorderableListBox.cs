@@ -48,6 +48,9 @@ namespace DS_Lite_WPF
             m_isPressed = index != -1;
             if (m_isPressed)
             {
+                // The base ListBox captures the mouse before it selects the clicked item; the
+                // capture handler reads SelectedIndex, so the pressed item is selected first.
+                SelectedIndex = index;
                 OriginalItemIndex = index;
                 m_startPoint = e.GetPosition(this);
             }

@@ -38,7 +38,19 @@ namespace DS_Lite_WPF
         public Logger CurrentLogger { get; set; }
         public string DBPath { get; set; }
         public string CurrentLang { get; set; }
-        public bool IsNormal { get; set; }
+        /// <summary>
+        /// Whether the window is at its normal size rather than full screen; the maximize image
+        /// follows it.
+        /// </summary>
+        public bool IsNormal
+        {
+            get { return m_isNormal; }
+            set
+            {
+                m_isNormal = value;
+                image_screen_maximize.Source = Picture(m_isNormal ? "btn-fullscreen-n.png" : "btn-normalscreen-n.png");
+            }
+        }
         public string AppName { get; set; }
 
         private ScreenItem PrimaryScreen { get; set; }
@@ -117,6 +129,10 @@ namespace DS_Lite_WPF
             InitializeComponent();
 
             CurrentLang = lang;
+            // The screen boxes read Lang ("en" or "tw") when their lists open, and their templates
+            // show the on-air switch of that language.
+            comboBox_screen.Lang = lang.Equals("zh-TW") ? "tw" : "en";
+            comboBox_screen_playback.Lang = comboBox_screen.Lang;
             ResetLock = new object();
             PrimaryPlayback = new Playback();
             ExtendPlayback = new Playback();
@@ -134,6 +150,7 @@ namespace DS_Lite_WPF
             UpdateMUI();
             InitializeOtherComponentMUI();
             InitializeMeterialList();
+            ((System.Collections.Specialized.INotifyCollectionChanged)ListBox_meterial.Items).CollectionChanged += ListBox_meterial_ItemsRefreshed;
             InitializeTemplateLayoutList();
             PrepareCanvasList();
             image_screen_option.Source = Picture("btn-option-n.png");
@@ -291,15 +308,10 @@ namespace DS_Lite_WPF
                     m_meterialList.Add(item);
                 }
                 ListBox_meterial.SelectedIndex = -1;
+                // The refresh recalculates the header count and the total length.
                 ListBox_meterial.Items.Refresh();
 
-                textBox_playlist_header.Text = string.Format("{0} {1} ({2})", FindResource("screen_zone_prefix"), zone.ZoneName, m_meterialList.Count);
                 label_zone_name.Content = string.Format("{0} {1}", FindResource("screen_zone_prefix"), zone.ZoneName);
-                UInt64 total = 0;
-                DSLiteDatabaseAPI.GetMaxDuration(zone.ID, ref total);
-                string[] time = TimeUtility.SecondsToTimeString(total).Split(':');
-                label_zone_total_length_value.Content = string.Format("{0}{1} {2}{3} {4}{5}",
-                    time[0], FindResource("screen_time_unit_hour"), time[1], FindResource("screen_time_unit_minute"), time[2], FindResource("screen_time_unit_second"));
                 radioButton_playlist_zone_stretch.IsChecked = zone.IsStretched;
                 radioButton_playlist_zone_common.IsChecked = !zone.IsStretched;
                 tabControl_edit_content.SelectedIndex = 0;
@@ -309,6 +321,29 @@ namespace DS_Lite_WPF
                 if (CurrentLogger != null)
                     CurrentLogger.Append(string.Format("[ScreenPage] [UpdatePlaylistPanel] {0}", ex.Message));
             }
+        }
+
+        /// <summary>
+        /// Each refresh of the list recalculates the selected zone's header count and total
+        /// length. It runs after the handler that refreshed, so the lengths it saves after the
+        /// refresh are counted.
+        /// </summary>
+        private void ListBox_meterial_ItemsRefreshed(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        {
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                ZonePreviewer zone = m_selectedZone;
+                if (zone == null)
+                {
+                    return;
+                }
+                textBox_playlist_header.Text = string.Format("{0} {1} ({2})", FindResource("screen_zone_prefix"), zone.ZoneName, m_meterialList.Count);
+                UInt64 total = 0;
+                DSLiteDatabaseAPI.GetMaxDuration(zone.ID, ref total);
+                string[] time = TimeUtility.SecondsToTimeString(total).Split(':');
+                label_zone_total_length_value.Content = string.Format("{0}{1} {2}{3} {4}{5}",
+                    time[0], FindResource("screen_time_unit_hour"), time[1], FindResource("screen_time_unit_minute"), time[2], FindResource("screen_time_unit_second"));
+            }));
         }
 
         /// <summary>
@@ -486,9 +521,8 @@ namespace DS_Lite_WPF
         /// </summary>
         private void image_screen_maximize_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            m_isNormal = !m_isNormal;
+            IsNormal = !m_isNormal;
             Window.GetWindow(this).WindowState = m_isNormal ? WindowState.Normal : WindowState.Maximized;
-            image_screen_maximize.Source = Picture(m_isNormal ? "btn-fullscreen-n.png" : "btn-normalscreen-n.png");
         }
 
         private void image_close_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

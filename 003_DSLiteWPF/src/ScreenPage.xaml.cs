@@ -270,7 +270,7 @@ namespace DS_Lite_WPF
             if(DSLiteDatabaseAPI.InsertPlaylist(m_selectedZone.ID, 
                                                  meterialItem.Type,
                                                  meterialItem.ID, 
-                                                 ++maxSeq) != 0)
+                                                 meterialItem.Seq = ++maxSeq) != 0)
             {
                 msg = DSLiteDatabaseAPI.ErrorMessage;
                 return -1;
@@ -378,7 +378,7 @@ namespace DS_Lite_WPF
 
                 // Same numbering as for media: the marquee goes one past the highest sequence in
                 // the zone.
-                if (DSLiteDatabaseAPI.InsertPlaylist(m_selectedZone.ID, newMeterial.Type, newMeterial.ID, ++maxSeq) != 0)
+                if (DSLiteDatabaseAPI.InsertPlaylist(m_selectedZone.ID, newMeterial.Type, newMeterial.ID, newMeterial.Seq = ++maxSeq) != 0)
                 {
                     if (CurrentLogger != null)
                     {
