@@ -770,6 +770,13 @@ namespace DS_Lite_WPF
                         // the real screen width.
                         zone.PreviewWidth = m_currentGrid.Width;
                         zone.RealWidth = m_currentScreen.Width;
+                        // With the music on the zones play muted; StopPreviewLayout restores
+                        // each zone's own setting from m_muteList.
+                        if(m_currentScreen.IsBackgroundMusicOpened)
+                        {
+                            m_muteList.Add(zone.IsMute);
+                            zone.IsMute = true;
+                        }
                         zone.PreviewPlaylist(false);
                     }
                 }

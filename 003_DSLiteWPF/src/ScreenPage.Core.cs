@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
+using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
@@ -255,11 +256,15 @@ namespace DS_Lite_WPF
             return zone;
         }
 
+        /// <summary>
+        /// Clears every zone's selection and lowers it below the zone that ClickMyself raises.
+        /// </summary>
         private void ResetAllZones()
         {
             foreach (ZonePreviewer zone in m_zoneList)
             {
                 zone.Reset();
+                Panel.SetZIndex(zone, 0);
             }
         }
 
@@ -383,14 +388,15 @@ namespace DS_Lite_WPF
                 if (splitterSet.IsSelected) splitterSet.Red(); else splitterSet.Gray();
                 splitterSet.SetIsEnabled(show);
                 if (show) splitterSet.Show(); else splitterSet.Hide();
+            }
 
-                ArrowSet arrowSet = m_arrowSetList.Find(a => a.Name == splitterSet.Name);
-                if (arrowSet != null)
-                {
-                    arrowSet.IsSelected = splitterSet.IsSelected;
-                    if (arrowSet.IsSelected) arrowSet.Red(); else arrowSet.Gray();
-                    if (show) arrowSet.Show(); else arrowSet.Hide();
-                }
+            // The arrow sets are chosen by their place too: those with an arrow at the zone's edge.
+            foreach (ArrowSet arrowSet in m_arrowSetList)
+            {
+                arrowSet.IsSelected = new[] { arrowSet.Top, arrowSet.Bottom, arrowSet.Left, arrowSet.Right }
+                    .Any(arrow => arrow != null && zoneRect.IntersectsWith(BoundsInGrid(arrow)));
+                if (arrowSet.IsSelected) arrowSet.Red(); else arrowSet.Gray();
+                if (isLayoutMode && arrowSet.IsSelected) arrowSet.Show(); else arrowSet.Hide();
             }
         }
 
@@ -431,6 +437,19 @@ namespace DS_Lite_WPF
             if (!isPlaylistMode && m_selectedZone != null)
             {
                 UpdateSplitterWithArrow(m_selectedZone.ZoneName);
+            }
+            else if (isPlaylistMode)
+            {
+                // The playlist tab shows no handles, as the screen switch leaves them.
+                foreach (GridSplitterSet splitterSet in m_splitterSetList)
+                {
+                    splitterSet.SetIsEnabled(false);
+                    splitterSet.Hide();
+                }
+                foreach (ArrowSet arrowSet in m_arrowSetList)
+                {
+                    arrowSet.Hide();
+                }
             }
         }
 
@@ -582,6 +601,8 @@ namespace DS_Lite_WPF
         private void button_edit_playlist_Click(object sender, RoutedEventArgs e)
         {
             InitializeUserSenario();
+            // InitializeUserSenario toggles the button, undoing the click's own toggle.
+            button_edit_playlist.IsChecked = true;
             RenderImageLayout(true);
             if (m_selectedZone != null)
                 m_selectedZone.ClickMyself();

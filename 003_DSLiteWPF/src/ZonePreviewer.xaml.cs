@@ -739,6 +739,10 @@ namespace DS_Lite_WPF
                         }
                     }
 
+                    // The flag is cleared before the owner is notified, and then the thread
+                    // ends: the owner's stop then has no thread to wait for, as in the zone loop.
+                    IsItemPreviewing = false;
+
                     if (this.Dispatcher.Thread != Thread.CurrentThread)
                     {
                         this.Dispatcher.Invoke(CloseItemPreviewing);
@@ -747,10 +751,6 @@ namespace DS_Lite_WPF
                     {
                         CloseItemPreviewing();
                     }
-
-                    // The flag is cleared after the owner has been notified, and then the thread
-                    // ends.
-                    IsItemPreviewing = false;
 
                     return;
                 }
