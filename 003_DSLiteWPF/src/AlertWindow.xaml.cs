@@ -25,7 +25,7 @@ namespace DS_Lite_WPF
             {
                 LoadLanguage(lang);
             }
-
+            UpdateMUI();
         }
 
         #region 類別屬性

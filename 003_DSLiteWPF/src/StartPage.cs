@@ -166,7 +166,12 @@ namespace DS_Lite_WPF
         private void OpenScreen()
         {
             ScreenItem chosen = m_screenList.SelectedItem as ScreenItem;
-            if (chosen == null || chosen.Status == "no_detected")
+            // With no screen chosen (an empty list after a refused licence) the message stays.
+            if (chosen == null)
+            {
+                return;
+            }
+            if (chosen.Status == "no_detected")
             {
                 m_message.Text = FindResource("tip_screen_no_detected") as string;
                 return;
