@@ -191,6 +191,9 @@ namespace DS_Lite_WPF
                 // Joined after the first load, so that LoadScreen's selection loads nothing early.
                 comboBox_screen.SelectionChanged += comboBox_screen_SelectionChanged;
                 comboBox_screen_playback.SelectionChanged += comboBox_screen_playback_SelectionChanged;
+                // The chooser's on-air switch is joined once, its template being applied by now.
+                comboBox_screen.PrepareSwitch();
+                comboBox_screen.UpdateCurrentScreen();
             }
             catch (Exception ex)
             {
