@@ -840,8 +840,52 @@ namespace DS_Lite_WPF
 
                 CheckMute();
 
-                // RenderImageLayout(true) disables and hides the splitters and arrows that
-                // LoadLayout created, as the layout is read-only here.
+                // On the first playlist tab the layout is read-only, so every splitter and arrow
+                // that LoadLayout created is disabled or hidden.
+                if (tabControl_playlist.SelectedIndex == 0)
+                {
+                    for (int index1 = 0; index1 < m_splitterList.Count; index1++)
+                    {
+                        GridSplitter splitter = m_splitterList[index1];
+
+                        if (null != splitter)
+                        {
+                            splitter.IsEnabled = false;
+                        }
+                    }
+
+                    for (int index1 = 0; index1 < m_splitterSetList.Count; index1++)
+                    {
+                        GridSplitterSet splitterSet = m_splitterSetList[index1];
+
+                        if (null != splitterSet)
+                        {
+                            splitterSet.SetIsEnabled(false);
+                            splitterSet.Hide();
+                        }
+                    }
+
+                    for (int index1 = 0; index1 < m_arrowList.Count; index1++)
+                    {
+                        System.Windows.Shapes.Path arrow = m_arrowList[index1];
+
+                        if (null != arrow)
+                        {
+                            arrow.Visibility = Visibility.Hidden;
+                        }
+                    }
+
+                    for (int index1 = 0; index1 < m_arrowSetList.Count; index1++)
+                    {
+                        ArrowSet arrowSet = m_arrowSetList[index1];
+
+                        if (null != arrowSet)
+                        {
+                            arrowSet.Hide();
+                        }
+                    }
+                }
+
                 RenderImageLayout(true);
 
                 // This assumes LoadLayout left at least one zone. The first zone becomes the

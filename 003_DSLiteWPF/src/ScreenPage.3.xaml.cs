@@ -114,8 +114,49 @@ namespace DS_Lite_WPF
                 LoadLayout();
                 CheckMute();
 
-                // RenderImageLayout(true) disables every splitter and hides every resize arrow,
-                // since zone sizes are not editable here.
+                // On the first playlist tab zone sizes are not editable, so every splitter is
+                // disabled and every resize arrow hidden, both loose ones and grouped sets.
+                if (tabControl_playlist.SelectedIndex == 0)
+                {
+                    for (int i = 0; i < m_splitterList.Count; i++)
+                    {
+                        GridSplitter t_splitter = m_splitterList[i];
+                        if (t_splitter != null)
+                        {
+                            t_splitter.IsEnabled = false;
+                        }
+                    }
+
+                    for (int i = 0; i < m_splitterSetList.Count; i++)
+                    {
+                        GridSplitterSet t_splitterSet = m_splitterSetList[i];
+                        if (t_splitterSet != null)
+                        {
+                            t_splitterSet.SetIsEnabled(false);
+                            t_splitterSet.Hide();
+                        }
+                    }
+
+                    for (int i = 0; i < m_arrowList.Count; i++)
+                    {
+                        Path t_arrow = m_arrowList[i];
+                        if (t_arrow != null)
+                        {
+                            t_arrow.Visibility = Visibility.Hidden;
+                        }
+                    }
+
+                    for (int i = 0; i < m_arrowSetList.Count; i++)
+                    {
+                        ArrowSet t_arrowSet = m_arrowSetList[i];
+                        if (t_arrowSet != null)
+                        {
+                            t_arrowSet.Hide();
+                        }
+                    }
+                }
+
+                // The layout image is redrawn after the loose splitters and arrows are handled.
                 RenderImageLayout(true);
 
                 // After a screen switch the first zone is always selected; this assumes the loaded
