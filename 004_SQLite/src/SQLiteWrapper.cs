@@ -42,6 +42,17 @@ namespace SQLite
         {
             try
             {
+                // A later Connect replaces the connection, so the previous one is released first.
+                ClearReader();
+                if (m_command != null)
+                {
+                    m_command.Dispose();
+                    m_command = null;
+                }
+                if (m_connection != null)
+                {
+                    m_connection.Dispose();
+                }
                 m_connection = new SQLiteConnection(
                     "Data Source=" + path + ";" +
                     "Version=3;" +
@@ -61,6 +72,12 @@ namespace SQLite
             }
             catch (System.Exception e)
             {
+                // A connection that failed to open is released too.
+                if (m_connection != null)
+                {
+                    m_connection.Dispose();
+                    m_connection = null;
+                }
                 ErrorMessage = string.Format("[SQLiteWrapper] [Connect] {0}", e.Message);
                 return -1;
             }
@@ -73,7 +90,7 @@ namespace SQLite
             ds = new DataSet();
             try
             {
-                SQLiteDataAdapter adapter = new SQLiteDataAdapter(command, m_connection);
+                using SQLiteDataAdapter adapter = new SQLiteDataAdapter(command, m_connection);
                 adapter.Fill(ds);
             }
             catch (System.Exception e)
@@ -97,7 +114,7 @@ namespace SQLite
             {
                 // A separate command is used here, so m_command and any open reader are left
                 // untouched.
-                SQLiteCommand cmd = m_connection.CreateCommand();
+                using SQLiteCommand cmd = m_connection.CreateCommand();
                 cmd.CommandText = command;
                 cmd.ExecuteNonQuery();
             }
@@ -235,7 +252,7 @@ namespace SQLite
         {
             if (m_connection != null)
             {
-                // The object is kept, and a later Connect replaces the connection.
+                // The object is kept, and a later Connect releases and replaces the connection.
                 m_connection.Close();
             }
         }
