@@ -799,16 +799,31 @@ namespace DS_Lite_Player
 
                 // Snapshot the count so that commands queued while these are being parsed are kept
                 // for the next tick. RemoveRange then drops only the commands already handled, in
-                // arrival order.
-                int cnt = CommandPool.Count;
+                // arrival order. WndProc adds to the pool under ReceiveLock on the UI thread, so
+                // the pool is read and trimmed under that lock too; it is not held while a command
+                // runs, because the commands wait on the UI thread.
+                int cnt;
+                lock (this.ReceiveLock) cnt = CommandPool.Count;
 
                 for (int i = 0; i < cnt; i++)
                 {
-                    ParseCommand(CommandPool[i]);
+                    string command;
+                    lock (this.ReceiveLock) command = CommandPool[i];
+
+                    // A malformed command is logged and skipped, so it neither stops the commands
+                    // after it nor leaves IsHandling set.
+                    try
+                    {
+                        ParseCommand(command);
+                    }
+                    catch (Exception ex)
+                    {
+                        CurrentLogger.Append(string.Format("[DorriVioPlayer] [MonitorCommand] {0}", ex.Message));
+                    }
                 }
 
                 // Commands are removed only after all of them have been parsed.
-                CommandPool.RemoveRange(0, cnt);
+                lock (this.ReceiveLock) CommandPool.RemoveRange(0, cnt);
 
                 // Unsubscribing and then resubscribing leaves exactly one handler on the timer, so
                 // the next tick still runs MonitorCommand once.
@@ -1507,14 +1522,14 @@ namespace DS_Lite_Player
                         //收到消息
                         case WindowCommunicationUtility.WM_COPYDATA:
                             {
-                                // The marshalled structure is stored in the shared m_CDS field,
-                                // which SendMessage also overwrites before each outgoing message.
-                                m_CDS = (COPYDATASTRUCT)Marshal.PtrToStructure(lParam, typeof(COPYDATASTRUCT));
+                                // The marshalled structure is kept in a local, because
+                                // SendMessage fills the shared m_CDS field for outgoing messages.
+                                COPYDATASTRUCT cds = (COPYDATASTRUCT)Marshal.PtrToStructure(lParam, typeof(COPYDATASTRUCT));
 
                                 // Messages only queue the raw command string here; MonitorCommand
                                 // parses them on its next one-second tick, so nothing here touches
                                 // the UI or the zones.
-                                CommandPool.Add(m_CDS.lpData);
+                                CommandPool.Add(cds.lpData);
 
                                 break;
                             }

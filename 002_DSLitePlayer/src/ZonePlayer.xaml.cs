@@ -92,6 +92,8 @@ namespace DS_Lite_Player
             if (!IsPlaying)
             {
                 IsPlaying = true;
+                // Stop disposes the timer, so a restarted zone gets a new one.
+                if (m_zoneTimer == null) m_zoneTimer = new System.Timers.Timer();
                 // Playback always starts at the first valid item, with the clock starting now.
                 CurrentIndex = 0;
                 CurrentTime = DateTime.Now;
@@ -128,6 +130,15 @@ namespace DS_Lite_Player
                 isResetMode = true;
                 IsPlaying = true;
                 UpdateValidList();
+                // An index past the valid list (a file became invalid since it was reported)
+                // starts again from the first item.
+                if (CurrentIndex >= m_validList.Count)
+                {
+                    CurrentIndex = 0;
+                    CurrentPositionOfItem = 0;
+                }
+
+                if (m_zoneTimer == null) m_zoneTimer = new System.Timers.Timer();
 
                 ZoneElapsedEvent = new ElapsedEventHandler(MonitorPlaylist2);
                 m_zoneTimer.Interval = 500;
@@ -370,8 +381,8 @@ namespace DS_Lite_Player
             
             try
             {
-                // CurrentIndex is always kept within the list by the modulo below. A value passed
-                // to Reset is used as given, and a failing lookup only gets logged.
+                // CurrentIndex is always kept within the list by the modulo below, and Reset
+                // starts from the first item when its index is past the list.
                 MeterialItem mItem = m_validList[CurrentIndex];
                 //Start next MeterialItem if current item is ended
                 if (isResetMode)
@@ -555,7 +566,7 @@ namespace DS_Lite_Player
                 {
                     mediaElement_zone.IsMuted = true;
                 }
-                mediaElement_zone.Source = new Uri(filePath, UriKind.Relative);
+                mediaElement_zone.Source = new Uri(filePath, UriKind.RelativeOrAbsolute);
                 mediaElement_zone.Play();
                 mediaElement_zone.UpdateLayout();
             }
@@ -597,7 +608,7 @@ namespace DS_Lite_Player
                 {
                     mediaElement_zone.IsMuted = true;
                 }
-                mediaElement_zone.Source = new Uri(filePath, UriKind.Relative);
+                mediaElement_zone.Source = new Uri(filePath, UriKind.RelativeOrAbsolute);
                 mediaElement_zone.Play();
                 // The position is set after Play because the MediaElement uses manual loaded
                 // behaviour.
@@ -779,8 +790,7 @@ namespace DS_Lite_Player
                 //Stop timer event
                 if (m_zoneTimer != null)
                 {
-                    // The timer is disposed and set to null. Calling Start or Reset after Stop
-                    // reaches the null timer, and that call fails.
+                    // The timer is disposed and set to null. Start or Reset makes a new one.
                     m_zoneTimer.Enabled = false;
                     m_zoneTimer.Dispose();
                     m_zoneTimer = null;
