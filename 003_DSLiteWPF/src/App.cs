@@ -54,13 +54,13 @@ public class App : Application
 				WindowCommunicationUtility.SendMessage(processHandle, 74, 0, ref m_CDS);
 			}
 			// Only the first process that has a main window is brought forward, and this copy then
-			// shuts down.
+			// shuts down, also when the running copy has no window to show.
 			foreach (Process item in Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName).Where((Process p) => p.MainWindowHandle != IntPtr.Zero))
 			{
 				ShowWindow(item.MainWindowHandle, 1);
-				Current.Shutdown();
 				break;
 			}
+			Current.Shutdown();
 		}
 		catch (Exception)
 		{

@@ -12,7 +12,7 @@ namespace DS_Lite_WPF
         /// <summary>
         /// Loads an image file into a BitmapImage. Returns null for null, empty or missing paths.
         /// OnLoad reads the whole file during EndInit, so the file is not held open afterwards.
-        /// Relative paths make the Uri constructor throw.
+        /// A relative path is taken from the working directory, as File.Exists takes it.
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
@@ -30,7 +30,7 @@ namespace DS_Lite_WPF
             var BitmapImage = new BitmapImage();
             BitmapImage.BeginInit();
             BitmapImage.CacheOption = BitmapCacheOption.OnLoad;
-            BitmapImage.UriSource = new Uri(path);
+            BitmapImage.UriSource = new Uri(Path.GetFullPath(path));
             BitmapImage.EndInit();
             
             return BitmapImage;                        

@@ -173,7 +173,7 @@ namespace DS_Lite_WPF
             string testLang = string.Format("en-US");
             if (File.Exists(defaultLangFilename))
             {
-                StreamReader readStream = new StreamReader(defaultLangFilename);
+                using StreamReader readStream = new StreamReader(defaultLangFilename);
                 string line = null;
                 while ((line = readStream.ReadLine()) != null)
                 {
@@ -231,7 +231,7 @@ namespace DS_Lite_WPF
                     // Input is blocked during the 300 ms transition so no second navigation starts
                     // meanwhile.
                     this.IsHitTestVisible = false;
-                    var fadeOut = new System.Windows.Media.Animation.DoubleAnimation(1.0, new System.Windows.Duration(TimeSpan.FromMilliseconds(300)));
+                    var fadeOut = new System.Windows.Media.Animation.DoubleAnimation(0.0, new System.Windows.Duration(TimeSpan.FromMilliseconds(300)));
                     fadeOut.Completed += new EventHandler(FadeOutCompleted); ;
                     this.BeginAnimation(System.Windows.Navigation.NavigationWindow.OpacityProperty, fadeOut);
                 }
@@ -341,8 +341,9 @@ namespace DS_Lite_WPF
                             }
 
                             // The fields after the screen ID are rejoined without the trailing
-                            // ';'; "reset;S1;a;b" gives S1 and "a;b".
-                            Start.CurrentScreenPage.PerformReset(screenID, sb.ToString(0, sb.Length - 1));
+                            // ';'; "reset;S1;a;b" gives S1 and "a;b", and "reset;S1" (a player
+                            // with no zones) gives S1 and "".
+                            Start.CurrentScreenPage.PerformReset(screenID, sb.Length > 0 ? sb.ToString(0, sb.Length - 1) : "");
                         }
 
                         if (str.StartsWith("normal"))

@@ -111,9 +111,9 @@ namespace DS_Lite_WPF
             string direction = variableArray[2];
             string fontFamily = variableArray[3];
             int fontSize = Convert.ToInt32(variableArray[4]);
-            // Field 10 is measured here exactly as sent, still Base64-encoded, unlike Play, which
-            // decodes it first.
-            string marqueeText = variableArray[10];
+            // Field 10 is Base64-encoded and is decoded first, as Play does, so the displayed text
+            // is measured.
+            string marqueeText = Encoding.UTF8.GetString(Convert.FromBase64String(variableArray[10]));
             int speed = Convert.ToInt32(variableArray[9]);
 
             double duration = 0;
@@ -402,9 +402,17 @@ namespace DS_Lite_WPF
 
                     // When the line overflows, everything before the current char (or before the
                     // buffered word) is cut off as a line, the rest becomes the new text, and
-                    // index is reset to -1 so the loop restarts at 0.
+                    // index is reset to -1 so the loop restarts at 0. A word or char that starts
+                    // the line and alone is wider than it is cut off as a line of its own, since
+                    // cutting before it would leave the text unchanged and loop forever.
                     if (totalWidth > width)
                     {
+                        if (index == length)
+                        {
+                            index++;
+                            length = 0;
+                            en = null;
+                        }
                         if (length > 0)
                         {
                             index -= length;

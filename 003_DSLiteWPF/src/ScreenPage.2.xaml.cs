@@ -54,8 +54,31 @@ namespace DS_Lite_WPF
                     return;
                 }
 
-                // The font does not change the stored play length, so only the thumbnail is
-                // redrawn here.
+                // The font changes the measured text width, so the play length is worked out
+                // again as the size handler does, before the thumbnail is redrawn.
+                m_selectedZone.PreviewWidth = m_currentGrid.Width;
+                m_selectedZone.PreviewHeight = m_currentGrid.Height;
+                if (m_selectedItem.Speed == 0)
+                {
+                    m_selectedItem.TotalLength = 5;
+                    m_selectedItem.Duration = TimeUtility.SecondsToTimeString2(5);
+                }
+                else
+                {
+                    m_selectedItem.TotalLength = m_selectedZone.GetMarqueeDuration(GetMarqueeVariables(m_selectedItem, m_currentGrid.Width, m_currentScreen.Width));
+                    m_selectedItem.Duration = TimeUtility.SecondsToTimeString2(m_selectedItem.TotalLength);
+                }
+                ListBox_meterial.Items.Refresh();
+
+                if (DSLiteDatabaseAPI.UpdateMarqueeLength(m_selectedItem.ID, m_selectedItem.TotalLength.ToString()) != 0)
+                {
+                    if (null != CurrentLogger)
+                    {
+                        CurrentLogger.Append(string.Format("[ScreenPage] [comboBox_marquee_font_SelectionChanged] {0}", DSLiteDatabaseAPI.ErrorMessage));
+                    }
+                    return;
+                }
+
                 m_selectedZone.ShowMarqueeThumbnail(GetMarqueeVariablesHexText(m_selectedItem, m_currentGrid.Width, m_currentScreen.Width));
             }
             catch (Exception ex)

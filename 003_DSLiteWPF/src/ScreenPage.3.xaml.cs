@@ -271,17 +271,19 @@ namespace DS_Lite_WPF
                     m_selectedItem.Duration = TimeUtility.SecondsToTimeString2(m_selectedItem.TotalLength);
 
                     // A non-zero result means the update failed; the error is logged and the zone
-                    // thumbnail and text boxes are not updated.
+                    // thumbnail is not updated, while the text boxes, list and mask are handled
+                    // below as on success.
                     if (SQLite.DSLiteDatabaseAPI.UpdateMedia(m_selectedItem.ID, m_selectedItem.Name, m_selectedItem.FolderPath, m_selectedItem.TotalLength.ToString(), m_selectedItem.FileSize.ToString(), m_selectedItem.IsMute) != 0)
                     {
                         if (CurrentLogger != null)
                         {
                             CurrentLogger.Append(string.Format("[ScreenPage] [button_video_change_Click] {0}", SQLite.DSLiteDatabaseAPI.ErrorMessage));
                         }
-                        return;
                     }
-
-                    m_selectedZone.ShowMediaThumbnail(m_selectedItem.Thumbnail, m_selectedItem.Angle);
+                    else
+                    {
+                        m_selectedZone.ShowMediaThumbnail(m_selectedItem.Thumbnail, m_selectedItem.Angle);
+                    }
                 }
 
                 // This runs whether or not a file was picked, so cancelling the dialog still
@@ -360,17 +362,19 @@ namespace DS_Lite_WPF
                     m_selectedItem.Thumbnail = t_fileName;
 
                     // A non-zero result means the update failed; it is logged and the zone keeps
-                    // showing the old picture.
+                    // showing the old picture, while the text boxes, list and mask are handled
+                    // below as on success.
                     if (SQLite.DSLiteDatabaseAPI.UpdateMedia(m_selectedItem.ID, m_selectedItem.Name, m_selectedItem.FolderPath, m_selectedItem.TotalLength.ToString(), m_selectedItem.FileSize.ToString(), m_selectedItem.IsMute) != 0)
                     {
                         if (CurrentLogger != null)
                         {
                             CurrentLogger.Append(string.Format("[ScreenPage] [button_picture_change_Click] {0}", SQLite.DSLiteDatabaseAPI.ErrorMessage));
                         }
-                        return;
                     }
-
-                    m_selectedZone.ShowMediaThumbnail(m_selectedItem.Thumbnail, m_selectedItem.Angle);
+                    else
+                    {
+                        m_selectedZone.ShowMediaThumbnail(m_selectedItem.Thumbnail, m_selectedItem.Angle);
+                    }
                 }
 
                 textBox_picture_name.Text = m_selectedItem.Name;

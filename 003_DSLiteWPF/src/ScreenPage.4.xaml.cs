@@ -558,9 +558,8 @@ namespace DS_Lite_WPF {
 
         /// <summary>
         /// Lays out two zones on top and one full-width zone below (sub type 3), or one full-width
-        /// zone on top and two zones below (sub type 4). Unlike the 1-or-2 case, the template is
-        /// always parsed, so a null template throws NullReferenceException before any default is
-        /// used.
+        /// zone on top and two zones below (sub type 4). As in the 1-or-2 case, the defaults are
+        /// used while no template is saved for the layout.
         /// </summary>
         private void ArrangeLayoutType3_3or4(int subType)
         {
@@ -576,20 +575,24 @@ namespace DS_Lite_WPF {
                 // The sub type 3 format is "height:left,right;bottom", for example "80:80,20;20".
                 // The first part holds the top row height and the two top widths, and the second
                 // holds the bottom height. Anything after the second colon is not read.
-                string[] percentages0 = Template_type3_3or4_boundaray.Split(';');
-                // These initial values are always overwritten by the parsed ones below.
+                // These initial values are overwritten by the parsed ones below when a template
+                // is saved.
                 int heightPercentage = 80;
                 int widthPercentage_Left = 80;
                 int widthPercentage_Right = 20;
                 int bottomPercentage = 20;
-                string[] headPercentagePair = percentages0[0].Split(':');
-                heightPercentage = Convert.ToInt32(headPercentagePair[0]);
-                string[] widthPercentages = headPercentagePair[1].Split(',');
-                widthPercentage_Left = Convert.ToInt32(widthPercentages[0]);
-                widthPercentage_Right = Convert.ToInt32(widthPercentages[1]);
+                if (!string.IsNullOrEmpty(Template_type3_3or4_boundaray))
+                {
+                    string[] percentages0 = Template_type3_3or4_boundaray.Split(';');
+                    string[] headPercentagePair = percentages0[0].Split(':');
+                    heightPercentage = Convert.ToInt32(headPercentagePair[0]);
+                    string[] widthPercentages = headPercentagePair[1].Split(',');
+                    widthPercentage_Left = Convert.ToInt32(widthPercentages[0]);
+                    widthPercentage_Right = Convert.ToInt32(widthPercentages[1]);
 
-                string[] bottomPercentagePair = percentages0[1].Split(':');
-                bottomPercentage = Convert.ToInt32(bottomPercentagePair[0]);
+                    string[] bottomPercentagePair = percentages0[1].Split(':');
+                    bottomPercentage = Convert.ToInt32(bottomPercentagePair[0]);
+                }
 
                 SQLite.DSLiteDatabaseAPI.UpdateScreenLayout(m_currentScreen.ID, m_currentScreen.LayoutType.ToString(), m_currentScreen.SubType.ToString());
                 if (m_zoneList.Count < 3)
@@ -638,19 +641,21 @@ namespace DS_Lite_WPF {
             {
                 // The sub type 4 format is "height;bottom:left,right", for example "20;80:80,20".
                 // Here the width pair belongs to the bottom row.
-                string[] percentages0 = Template_type3_3or4_boundaray.Split(';');
-
                 int heightPercentage = 20;
                 int widthPercentage_Left = 80;
                 int widthPercentage_Right = 20;
                 int bottomPercentage = 80;
-                string[] headPercentagePair = percentages0[0].Split(':');
-                heightPercentage = Convert.ToInt32(headPercentagePair[0]);
-                string[] bottomPercentagePair = percentages0[1].Split(':');
-                bottomPercentage = Convert.ToInt32(bottomPercentagePair[0]);
-                string[] widthPercentages = bottomPercentagePair[1].Split(',');
-                widthPercentage_Left = Convert.ToInt32(widthPercentages[0]);
-                widthPercentage_Right = Convert.ToInt32(widthPercentages[1]);
+                if (!string.IsNullOrEmpty(Template_type3_3or4_boundaray))
+                {
+                    string[] percentages0 = Template_type3_3or4_boundaray.Split(';');
+                    string[] headPercentagePair = percentages0[0].Split(':');
+                    heightPercentage = Convert.ToInt32(headPercentagePair[0]);
+                    string[] bottomPercentagePair = percentages0[1].Split(':');
+                    bottomPercentage = Convert.ToInt32(bottomPercentagePair[0]);
+                    string[] widthPercentages = bottomPercentagePair[1].Split(',');
+                    widthPercentage_Left = Convert.ToInt32(widthPercentages[0]);
+                    widthPercentage_Right = Convert.ToInt32(widthPercentages[1]);
+                }
 
                 SQLite.DSLiteDatabaseAPI.UpdateScreenLayout(m_currentScreen.ID, m_currentScreen.LayoutType.ToString(), m_currentScreen.SubType.ToString());
                 if (m_zoneList.Count < 3)

@@ -614,12 +614,13 @@ namespace DS_Lite_WPF
                     return;
                 }
 
-                // If this fails, the zone row inserted above stays in the database without a link
-                // to the screen.
+                // If this fails, the zone row inserted above is deleted again, so no zone stays in
+                // the database without a link to the screen.
                 if (DSLiteDatabaseAPI.InsertLayout(m_currentScreen.ID, newZoneItem.ID) != 0)
                 {
                     if (CurrentLogger != null)
                         CurrentLogger.Append(String.Format("[ScreenPage] [AddZone] {0}", DSLiteDatabaseAPI.ErrorMessage));
+                    DSLiteDatabaseAPI.DeleteZone(newZoneItem.ID);
                     return;
                 }
 

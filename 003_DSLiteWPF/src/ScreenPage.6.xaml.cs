@@ -924,8 +924,11 @@ namespace DS_Lite_WPF
                     }
                 }
 
-                // Recorded names are not cleared here, so the lists grow with each preview.
+                // The recorded names are cleared with the mute list, so a later preview restores
+                // only the splitters and arrows selected for it.
                 m_muteList.Clear();
+                m_selectedSplitterNameList.Clear();
+                m_selectedArrowNameList.Clear();
 
                 button_4X3_bg_add_music.IsEnabled = true;
                 button_4X3_bg_open_music.IsEnabled = true;

@@ -604,7 +604,7 @@ namespace DS_Lite_WPF
         private void button_edit_playlist_Click(object sender, RoutedEventArgs e)
         {
             InitializeUserSenario();
-            // InitializeUserSenario toggles the button, undoing the click's own toggle.
+            // The click has checked the button already, so InitializeUserSenario leaves it.
             button_edit_playlist.IsChecked = true;
             RenderImageLayout(true);
             if (m_selectedZone != null)

@@ -83,7 +83,9 @@ namespace DS_Lite_WPF
                                 newMeterial.Duration = TimeUtility.SecondsToTimeString2(newMeterial.TotalLength);
                                                             
                                 // The item joins the in-memory zone list before its database rows
-                                // are written.
+                                // are written, and leaves it again when they fail; the other files
+                                // are still added, and the list, progress and mask are then
+                                // handled below.
                                 m_zoneMeterialList.Add(newMeterial);
 
                                 string errorMsg = null;
@@ -93,7 +95,7 @@ namespace DS_Lite_WPF
                                     {
                                         CurrentLogger.Append(string.Format("[ScreenPage] [button_add_media_Click] {0}", errorMsg));
                                     }
-                                    return;
+                                    m_zoneMeterialList.Remove(newMeterial);
                                 }
 
                                 break;
@@ -130,7 +132,7 @@ namespace DS_Lite_WPF
                                     {
                                         CurrentLogger.Append(string.Format("[ScreenPage] [button_add_media_Click] {0}", errorMsg));
                                     }
-                                    return;
+                                    m_zoneMeterialList.Remove(newMeterial);
                                 }
 
                                 break;
@@ -149,11 +151,12 @@ namespace DS_Lite_WPF
                     }
 
                     // After a successful add this list holds at least one item. An empty list is
-                    // reached only when the dialog returned no usable file and the zone was
-                    // already empty, and then the first tab is shown instead.
+                    // reached only when no file was added (none usable, or every insert failed)
+                    // and the zone was already empty, and then the first tab is shown instead.
                     if (m_meterialList.Count == 0)
                     {
                         tabControl_edit_content.SelectedIndex = 0;                        
+                        HideProgress();
                         return;
                     }
 
@@ -339,7 +342,8 @@ namespace DS_Lite_WPF
                 }
 
                 // The in-memory lists already include the marquee at this point. The database rows
-                // are written after the view list has been rebuilt.
+                // are written after the view list has been rebuilt, and when one fails the marquee
+                // leaves both lists again.
                 if (DSLiteDatabaseAPI.InsertMarquee(newMeterial.ID,
                                                     newMeterial.Type,
                                                     newMeterial.Name,
@@ -362,6 +366,9 @@ namespace DS_Lite_WPF
                     {
                         CurrentLogger.Append(string.Format("[ScreenPage] [button_add_marquee_Click] {0}", DSLiteDatabaseAPI.ErrorMessage));
                     }
+                    m_zoneMeterialList.Remove(newMeterial);
+                    m_meterialList.Remove(newMeterial);
+                    HideProgress();
                     return;
                 }
 
@@ -373,6 +380,9 @@ namespace DS_Lite_WPF
                     {
                         CurrentLogger.Append(string.Format("[ScreenPage] [button_add_marquee_Click] {0}", DSLiteDatabaseAPI.ErrorMessage));
                     }
+                    m_zoneMeterialList.Remove(newMeterial);
+                    m_meterialList.Remove(newMeterial);
+                    HideProgress();
                     return;
                 }
 
@@ -384,6 +394,9 @@ namespace DS_Lite_WPF
                     {
                         CurrentLogger.Append(string.Format("[ScreenPage] [button_add_marquee_Click] {0}", DSLiteDatabaseAPI.ErrorMessage));
                     }
+                    m_zoneMeterialList.Remove(newMeterial);
+                    m_meterialList.Remove(newMeterial);
+                    HideProgress();
                     return;
                 }
 

@@ -90,6 +90,8 @@ namespace DS_Lite_WPF
             if (IsPlaying == false)
             {
                 CurrentIndex = 0;
+                // Forgetting the item played before a Stop makes the first pass send play again.
+                CurrentItem = null;
                 // CurrentTime marks when the current item's slot began; expiry is measured from
                 // it.
                 CurrentTime = DateTime.Now;
@@ -362,7 +364,6 @@ namespace DS_Lite_WPF
                 IsPlaying = false;
                 if (m_zoneThread != null)
                 {
-                    m_zoneThread.Abort();
                     m_zoneThread.Join();
                     m_zoneThread = null;
                 }

@@ -239,8 +239,9 @@ namespace DS_Lite_WPF
             {
                 mediaElement_zone.IsMuted = true;
             }
-            // A relative URI is used for the file path that Play builds from FolderPath and Name.
-            mediaElement_zone.Source = new Uri(filePath, UriKind.Relative);
+            // The file path that Play builds from FolderPath and Name is rooted, so it is not
+            // taken as relative.
+            mediaElement_zone.Source = new Uri(filePath, UriKind.RelativeOrAbsolute);
             mediaElement_zone.Play();
             mediaElement_zone.UpdateLayout();
         }

@@ -48,7 +48,9 @@ namespace DS_Lite_WPF
             }
 
             // The selector is rebuilt from scratch on every call, so calling this again does not
-            // pile up duplicate entries.
+            // pile up duplicate entries. The list bound on an earlier call is let go first, as
+            // Items cannot be cleared while ItemsSource is in use.
+            comboBox_screen.ItemsSource = null;
             comboBox_screen.Items.Clear();
             m_screenItems = new System.Collections.ObjectModel.ObservableCollection<ComboBoxItem>();
             m_screenItems2 = new System.Collections.ObjectModel.ObservableCollection<ScreenItem>();
@@ -179,10 +181,14 @@ namespace DS_Lite_WPF
         private void InitializeUserSenario()
         {
             // Toggling through the automation peer changes the state the same way a user click
-            // would, so the button's own checked handling runs.
+            // would, so the button's own checked handling runs. A button already checked (and
+            // then disabled) by an earlier call stays as it is.
             var provider = new ToggleButtonAutomationPeer(button_edit_playlist);
             var toggleProvider = provider.GetPattern(PatternInterface.Toggle) as IToggleProvider;
-            toggleProvider.Toggle();
+            if (button_edit_playlist.IsChecked != true)
+            {
+                toggleProvider.Toggle();
+            }
             tabControl_playlist.SelectedIndex = 0;
             // Disabled after being checked, so the user cannot switch the playlist mode off
             // directly. Only the layout button stays clickable.
@@ -244,12 +250,12 @@ namespace DS_Lite_WPF
             if (dict == null) { return; }
 
             // Every merged dictionary except the listed style sheets is treated as a language
-            // dictionary and removed. A style dictionary missing from this list would be dropped
-            // on a language switch.
+            // dictionary and removed, the one loaded before without a Source too. A style
+            // dictionary missing from this list would be dropped on a language switch.
             for (int i = 0; i < this.Resources.MergedDictionaries.Count; i++)
             {
                 ResourceDictionary resourceDict = this.Resources.MergedDictionaries[i];
-                if (    resourceDict.Source.ToString() == "Styles\\AutoScrollListBox.xaml" ||
+                if (resourceDict.Source != null && (resourceDict.Source.ToString() == "Styles\\AutoScrollListBox.xaml" ||
                         resourceDict.Source.ToString() == "Styles\\CustomButton.xaml" ||
                         resourceDict.Source.ToString() == "Styles\\CustomButton2.xaml" ||
                         resourceDict.Source.ToString() == "Styles\\CustomComboBox4Marquee.xaml" ||
@@ -260,7 +266,7 @@ namespace DS_Lite_WPF
                         resourceDict.Source.ToString() == "Styles\\CustomToggleButton.xaml" ||
                         resourceDict.Source.ToString() == "Styles\\CustomToggleButton2.xaml" ||
                         resourceDict.Source.ToString() == "Styles\\CustomToggleButton3.xaml" ||
-                        resourceDict.Source.ToString() == "Styles\\TransparentBorderTabControl.xaml")
+                        resourceDict.Source.ToString() == "Styles\\TransparentBorderTabControl.xaml"))
                 {
                     continue;
                 }
