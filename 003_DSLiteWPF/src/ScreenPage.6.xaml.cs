@@ -231,7 +231,6 @@ namespace DS_Lite_WPF
                 // Turns the picture a quarter turn clockwise, wrapping at a full turn: 270 becomes
                 // 0.
                 int angle = (m_selectedItem.Angle + 90) % 360;
-                m_selectedItem.Angle = angle;
                 int result = DSLiteDatabaseAPI.UpdateMediaAngle(m_selectedItem.ID, angle.ToString());
 
                 if(result != 0)
@@ -240,6 +239,8 @@ namespace DS_Lite_WPF
                         CurrentLogger.Append(string.Format("[ScreenPage] [button_picture_clockwise_Click] {0}", DSLiteDatabaseAPI.ErrorMessage));
                     return;
                 }
+                // The item takes the new angle only once it is stored.
+                m_selectedItem.Angle = angle;
 
                 // The zone thumbnail is redrawn only after the angle write returns 0.
                 m_selectedZone.ShowMediaThumbnail(m_selectedItem.Thumbnail, m_selectedItem.Angle);
@@ -275,7 +276,6 @@ namespace DS_Lite_WPF
                 }
 
                 int angle = (m_selectedItem.Angle - 90) % 360;
-                m_selectedItem.Angle = angle;
                 int result = DSLiteDatabaseAPI.UpdateMediaAngle(m_selectedItem.ID, angle.ToString());
 
                 if(result != 0)
@@ -284,6 +284,8 @@ namespace DS_Lite_WPF
                         CurrentLogger.Append(string.Format("[ScreenPage] [button_picture_counter_clockwise_Click] {0}", DSLiteDatabaseAPI.ErrorMessage));
                     return;
                 }
+                // The item takes the new angle only once it is stored.
+                m_selectedItem.Angle = angle;
 
                 m_selectedZone.ShowMediaThumbnail(m_selectedItem.Thumbnail, m_selectedItem.Angle);
                 ListBox_meterial.Items.Refresh();
@@ -555,17 +557,19 @@ namespace DS_Lite_WPF
                 ExtendPlayback.PlayerName = "DorriVioExtend_" + ExtendIndex.ToString();
                 ExtendPlayback.Close();
 
-                // Processes that have already exited are left as they are. Killed ones are dropped
-                // so the next check sees null.
+                // Processes that have already exited are left as they are. Killed ones are
+                // released and dropped so the next check sees null.
                 if (PrimaryProcess != null && !PrimaryProcess.HasExited)
                 {
                     PrimaryProcess.Kill();
+                    PrimaryProcess.Dispose();
                     PrimaryProcess = null;
                 }
 
                 if (ExtendProcess != null && !ExtendProcess.HasExited)
                 {
                     ExtendProcess.Kill();
+                    ExtendProcess.Dispose();
                     ExtendProcess = null;
                 }
             }
@@ -657,6 +661,7 @@ namespace DS_Lite_WPF
                         System.Threading.Thread.Sleep(100);
 
                         PrimaryProcess.Kill();
+                        PrimaryProcess.Dispose();
                         PrimaryProcess = null;
                         PrimaryProcess = newProcess;
                     }
@@ -688,6 +693,7 @@ namespace DS_Lite_WPF
                         System.Threading.Thread.Sleep(100);
 
                         ExtendProcess.Kill();
+                        ExtendProcess.Dispose();
                         ExtendProcess = null;
                         ExtendProcess = newProcess;
                     }

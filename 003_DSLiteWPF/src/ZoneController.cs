@@ -261,7 +261,7 @@ namespace DS_Lite_WPF
             while (IsPlaying)
             {
                 TimeSpan diff = DateTime.Now.Subtract(roundStartTime);
-                TimeSpan diff2 = roundStartTime.Subtract(DateTime.Now);
+                TimeSpan diff2 = roundEndTime.Subtract(DateTime.Now);
 
                 if (diff.TotalSeconds >= 0 && diff2.TotalSeconds >= 0)
                 {
@@ -269,7 +269,7 @@ namespace DS_Lite_WPF
                     double secondsDiff = diff.TotalSeconds;
                     MeterialItem currentMaterial = GetCurrentMeterial(secondsDiff, ref position);
 
-                    if (CurrentItem2.ID == currentMaterial.ID)
+                    if (CurrentItem2 != null && CurrentItem2.ID == currentMaterial.ID)
                     {
                         return;
                     }
@@ -327,8 +327,9 @@ namespace DS_Lite_WPF
                     return m_validList[i];
                 }
 
+                // The next range ends after the next item's length.
                 begin = end;
-                end = begin + m_validList[i].TotalLength;
+                if (i + 1 < m_validList.Count) end = begin + m_validList[i + 1].TotalLength;
             }
 
             return materialItem;

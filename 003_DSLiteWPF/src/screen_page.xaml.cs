@@ -351,8 +351,8 @@ namespace DS_Lite_WPF
             label_layout_zone_stretch_title.Content = this.FindResource("screen_zone_stretch_title");
             radioButton_layout_zone_common.Content = this.FindResource("screen_zone_uniform");
             radioButton_layout_zone_stretch.Content = this.FindResource("screen_zone_fill");
-            button_advanced_add_zone.Content = "增加分割區塊";
-            button_advanced_delete_zone.Content = "刪除分割區塊";
+            button_advanced_add_zone.Content = this.FindResource("screen_advanced_add_zone");
+            button_advanced_delete_zone.Content = this.FindResource("screen_advanced_delete_zone");
         }
 
         /// <summary>
