@@ -1,11 +1,3 @@
-using System;
-using System.Data.SqlTypes;
-using System.Xml.Serialization;
-using System.Drawing.Imaging;
-
-using System.Security.Cryptography;
-using Microsoft.Win32;
-
 namespace Bindings {
     /// <summary>
     /// Seq defaults to 0 and has no checks, so duplicate or negative positions are possible and
