@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
-using System.Data.Common;
 using System.Data;
-using System.Timers;
 
 using Utility;
 using Bindings;

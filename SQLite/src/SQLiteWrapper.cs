@@ -1,4 +1,3 @@
-using SQLite;
 using System.Data.SQLite;
 using System.Data;
 
