@@ -357,7 +357,7 @@ namespace DS_Lite_Player
         /// <summary>
         /// 计数
         /// </summary>
-        private int Count
+        private int CursorTickCount
         {
             get;
             set;
@@ -709,13 +709,13 @@ namespace DS_Lite_Player
         /// <param name="e">事件的参数</param>
         private void MonitorCursor(object sender, ElapsedEventArgs e)
         {
-            // While the menu is open, the cursor stays visible and Count is not advanced.
+            // While the menu is open, the cursor stays visible and CursorTickCount is not advanced.
             if (IsContextMenuOpening) return;
             if (m_isEscKeyPressed) return;
-            // Count is reset to 0 on each mouse move. The first tick hides the cursor, and the
+            // CursorTickCount is reset to 0 on each mouse move. The first tick hides the cursor, and the
             // second tick hides it again and then disables the timer, so an idle cursor disappears
             // after about 2 seconds.
-            if (Count == 1) m_cursorTimer.Enabled = false;
+            if (CursorTickCount == 1) m_cursorTimer.Enabled = false;
         
             if (System.Threading.Thread.CurrentThread != this.Dispatcher.Thread)
             {
@@ -726,7 +726,7 @@ namespace DS_Lite_Player
                 HideCursor();
             }
 
-            Count += 1;
+            CursorTickCount += 1;
         }
 
         /// <summary>
@@ -842,26 +842,25 @@ namespace DS_Lite_Player
         {
             // Commands are ';'-separated and field 0 names the command. A command string with no
             // ';' gives a single field, so cases that read later fields throw.
-            string[] keyValuePairs = command.Split(new char[] { ';' });
+            string[] fields = command.Split(new char[] { ';' });
 
-            switch (keyValuePairs[0])
+            switch (fields[0])
             {
                 case "init":
                     {
                         // init fields: [1] is echoed back, [2] is the main window name used to
                         // find the reply target, [3] is the window title, [4] is the language, [5]
                         // is "left,top", [6] is the music flag and [7] is the audio path.
-                        MainName = keyValuePairs[2];
-                        string temp = "init;" + keyValuePairs[1];
+                        MainName = fields[2];
 
                         //取播放器的位置
                         //为"横向坐标,纵向坐标"
-                        string[] validCenterOfScreen = keyValuePairs[5].ToString().Split(new char[] { ',' });
+                        string[] location = fields[5].Split(new char[] { ',' });
                         // Field 5 is "x,y", for example "1920,0", which gives CurrentLeft 1920 and
                         // CurrentTop 0. InitializeWindow reads both values, so they are set before
                         // that call.
-                        CurrentLeft = Convert.ToInt32(validCenterOfScreen[0]);
-                        CurrentTop = Convert.ToInt32(validCenterOfScreen[1]);
+                        CurrentLeft = Convert.ToInt32(location[0]);
+                        CurrentTop = Convert.ToInt32(location[1]);
                         
                         // Timer callbacks run on thread-pool threads, while window, canvas and
                         // media objects belong to the dispatcher thread. Every UI step is
@@ -869,28 +868,28 @@ namespace DS_Lite_Player
                         // UI thread finishes it.
                         if (System.Threading.Thread.CurrentThread != this.Dispatcher.Thread)
                         {
-                            this.Dispatcher.Invoke(InitializeWindowEvent, new object[] { keyValuePairs[3] });
+                            this.Dispatcher.Invoke(InitializeWindowEvent, new object[] { fields[3] });
                         }
                         else
                         {
-                            InitializeWindow(keyValuePairs[3]);
+                            InitializeWindow(fields[3]);
                         }
 
                         if (System.Threading.Thread.CurrentThread != this.Dispatcher.Thread)
                         {
-                            this.Dispatcher.Invoke(LoadLanguageEvent, new object[] { keyValuePairs[4] });
+                            this.Dispatcher.Invoke(LoadLanguageEvent, new object[] { fields[4] });
                         }
                         else
                         {
-                            LoadLanguage(keyValuePairs[4]);
+                            LoadLanguage(fields[4]);
                         }
                         
                         // Only the value 1 turns on background music. Any other number records
                         // that music is off, and a non-numeric value throws.
-                        if (Convert.ToInt32(keyValuePairs[6]) == 1)
+                        if (Convert.ToInt32(fields[6]) == 1)
                         {
                             IsBackgroundMusicOpened = true;
-                            AudioPath = keyValuePairs[7];
+                            AudioPath = fields[7];
                             if (System.Threading.Thread.CurrentThread != this.Dispatcher.Thread)
                             {
                                 this.Dispatcher.Invoke(PlayBackgroundMusicEvent);
@@ -907,7 +906,7 @@ namespace DS_Lite_Player
                         
                         // The acknowledgement "init;<field 1>" is sent after MainName is set,
                         // because SendMessage needs MainName to locate the main window.
-                        SendMessageEvent(temp);
+                        SendMessageEvent("init;" + fields[1]);
                     }
 
                     break;
@@ -926,15 +925,15 @@ namespace DS_Lite_Player
                             Clear();
                         }
 
-                        ScreenID = keyValuePairs[1];
+                        ScreenID = fields[1];
 
                         // Each field from index 2 on is one zone:
                         // "id:left,top,width,height:...:mute:stretch". The mute and stretch flags
                         // are read from the end, so extra middle fields are allowed. Only "1"
                         // counts as true.
-                        for (int i = 2; i < keyValuePairs.Length; i++)
+                        for (int i = 2; i < fields.Length; i++)
                         {
-                            string[] variables = keyValuePairs[i].Split(new char[] { ':' });
+                            string[] variables = fields[i].Split(new char[] { ':' });
 
                             string[] position = variables[1].Split(new char[] { ',' });
 
@@ -978,7 +977,7 @@ namespace DS_Lite_Player
                     {
                         // syncdb connects only when no connection is open, so a different path in
                         // a later command has no effect while connected.
-                        DBPath = keyValuePairs[1];
+                        DBPath = fields[1];
 
                         //如果数据库未打开，重新打开
                         if (!DSLiteDatabaseAPI.IsConnected) DSLiteDatabaseAPI.Connect(DBPath);
@@ -1001,16 +1000,16 @@ namespace DS_Lite_Player
                         // play fields: [2] is the zone id, [3] is the media type and [4] is the
                         // file path. Video reads the mute flag from [6] and image reads the
                         // rotation angle from [7]. An unknown type is ignored.
-                        string guid = keyValuePairs[2];
-                        string type = keyValuePairs[3];
+                        string guid = fields[2];
+                        string type = fields[3];
 
                         switch (type)
                         {
                             case "video":
                                 {
                                     object[] objs = new object[] { guid,
-                                                                   keyValuePairs[4],
-                                                                   keyValuePairs[6] == "1" ? true : false };
+                                                                   fields[4],
+                                                                   fields[6] == "1" ? true : false };
 
                                     if (System.Threading.Thread.CurrentThread != this.Dispatcher.Thread)
                                     {
@@ -1018,7 +1017,7 @@ namespace DS_Lite_Player
                                     }
                                     else
                                     {
-                                        PlayVideo(guid, keyValuePairs[4], keyValuePairs[6] == "1" ? true : false);
+                                        PlayVideo(guid, fields[4], fields[6] == "1" ? true : false);
                                     }
                                 }
 
@@ -1027,8 +1026,8 @@ namespace DS_Lite_Player
                             case "image":
                                 {
                                     object[] objs = new object[] { guid,
-                                                                   keyValuePairs[4],
-                                                                   Convert.ToInt32(keyValuePairs[7]) };
+                                                                   fields[4],
+                                                                   Convert.ToInt32(fields[7]) };
 
                                     if (System.Threading.Thread.CurrentThread != this.Dispatcher.Thread)
                                     {
@@ -1036,7 +1035,7 @@ namespace DS_Lite_Player
                                     }
                                     else
                                     {
-                                        PlayImage(guid, keyValuePairs[4], Convert.ToInt32(keyValuePairs[7]));
+                                        PlayImage(guid, fields[4], Convert.ToInt32(fields[7]));
                                     }
                                 }
 
@@ -1045,7 +1044,7 @@ namespace DS_Lite_Player
                             case "marquee":
                                 {
                                     object[] objs = new object[] { guid,
-                                                                   keyValuePairs[4]};
+                                                                   fields[4]};
 
                                     if (System.Threading.Thread.CurrentThread != this.Dispatcher.Thread)
                                     {
@@ -1053,7 +1052,7 @@ namespace DS_Lite_Player
                                     }
                                     else
                                     {
-                                        PlayMarquee(guid, keyValuePairs[4]);
+                                        PlayMarquee(guid, fields[4]);
                                     }
                                 }
 
@@ -1065,7 +1064,7 @@ namespace DS_Lite_Player
 
                 case "stop":
                     {
-                        string guid = keyValuePairs[2];
+                        string guid = fields[2];
 
                         if (System.Threading.Thread.CurrentThread != this.Dispatcher.Thread)
                         {
@@ -1094,16 +1093,16 @@ namespace DS_Lite_Player
                     break;
                 case "reset":
                     {
-                        DBPath = keyValuePairs[1];
+                        DBPath = fields[1];
 
                         if (!DSLiteDatabaseAPI.IsConnected) DSLiteDatabaseAPI.Connect(DBPath);
 
                         // reset fields from index 2 on are "zone:index:position" with integers,
                         // matching the format the midnight report builds. For example "Z1:3:1200"
                         // resets zone Z1 to item 3 at position 1200.
-                        for (int j = 2; j < keyValuePairs.Length; j++)
+                        for (int j = 2; j < fields.Length; j++)
                         {
-                            string[] pairs = keyValuePairs[j].Split(new char[] { ':' });
+                            string[] pairs = fields[j].Split(new char[] { ':' });
 
                             object[] objs = new object[] { pairs[0],
                                                            Convert.ToInt32(pairs[1]),
@@ -1654,7 +1653,7 @@ namespace DS_Lite_Player
                 // Any mouse movement shows the cursor again and restarts the 2-second idle
                 // countdown.
                 Mouse.OverrideCursor = Cursors.Arrow;
-                Count = 0;
+                CursorTickCount = 0;
                 m_cursorTimer.Start();   
             }
             catch (Exception ex)
@@ -1702,14 +1701,14 @@ namespace DS_Lite_Player
         /// <param name="top">顶部</param>
         /// <param name="width">宽度</param>
         /// <param name="height">高度</param>
-        /// <param name="isLeft">静音播放</param>
+        /// <param name="isMute">静音播放</param>
         public delegate void NewZonePlayerEventHandler(
             string guid, 
             double left, 
             double top, 
             double width, 
             double height, 
-            bool isLeft,
+            bool isMute,
             bool isStretched
         );
 

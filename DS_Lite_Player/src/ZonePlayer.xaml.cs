@@ -71,7 +71,7 @@ namespace DS_Lite_Player
             CurrentItem = null;
             IsPlaying = false;
             IsHandling = false;
-            // HandleLock serialises timer ticks in MonitorPlaylist2.
+            // HandleLock serialises timer ticks in MonitorPlaylist.
             HandleLock = new object();
         }
 
@@ -101,8 +101,8 @@ namespace DS_Lite_Player
                 UpdateValidList();
 
                 // The handler is kept in a field so the same instance can be removed and added
-                // again in MonitorPlaylist2.
-                ZoneElapsedEvent = new ElapsedEventHandler(MonitorPlaylist2);
+                // again in MonitorPlaylist.
+                ZoneElapsedEvent = new ElapsedEventHandler(MonitorPlaylist);
                 // The timer checks the playlist every 500 ms. Item changes therefore happen up to
                 // about half a second after their computed time.
                 m_zoneTimer.Interval = 500;
@@ -140,7 +140,7 @@ namespace DS_Lite_Player
 
                 if (m_zoneTimer == null) m_zoneTimer = new System.Timers.Timer();
 
-                ZoneElapsedEvent = new ElapsedEventHandler(MonitorPlaylist2);
+                ZoneElapsedEvent = new ElapsedEventHandler(MonitorPlaylist);
                 m_zoneTimer.Interval = 500;
                 m_zoneTimer.Elapsed += ZoneElapsedEvent;
                 m_zoneTimer.Start();
@@ -244,7 +244,7 @@ namespace DS_Lite_Player
         /// <summary>
         /// handling elapsed event
         /// </summary>
-        private void MonitorPlaylist2(object sender, ElapsedEventArgs e)
+        private void MonitorPlaylist(object sender, ElapsedEventArgs e)
         {
             lock(HandleLock)
             {
@@ -509,11 +509,11 @@ namespace DS_Lite_Player
                         // value is used only when the zone is not muted.
                         if (IsMute)
                         {
-                            PlayVideo2(filePath, seekPosition, true);
+                            PlayVideo(filePath, seekPosition, true);
                         }
                         else
                         {
-                            PlayVideo2(filePath, seekPosition, item.IsMute);
+                            PlayVideo(filePath, seekPosition, item.IsMute);
                         }                        
                         break;
                     case "image":
@@ -576,12 +576,12 @@ namespace DS_Lite_Player
             }
         }
         /// <summary>
-        /// Play video 2
+        /// Play video from a position
         /// </summary>
         /// <param name="filePath"></param>
         /// <param name="seekPosition"></param>
         /// <param name="isMute"></param>
-        public void PlayVideo2(string filePath, double seekPosition, bool isMute)
+        public void PlayVideo(string filePath, double seekPosition, bool isMute)
         {
             try
             {
@@ -657,7 +657,7 @@ namespace DS_Lite_Player
 
                 TransformedBitmap tBitmap = new TransformedBitmap();
                 // The image is rotated by the item's Angle in degrees before it is shown.
-                RotateTransform rotate = new RotateTransform(((double)angle));
+                RotateTransform rotate = new RotateTransform(angle);
 
                 tBitmap.BeginInit();
                 tBitmap.Source = bmpImage;
