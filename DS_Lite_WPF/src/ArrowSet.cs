@@ -1,19 +1,7 @@
-using System.Net.NetworkInformation;
-using System.Security.AccessControl;
-using System.Security.Principal;
-using System.Xml.Schema;
-using System.Xml.Serialization;
-
 using System.Windows;
-using System.Windows.Interop;
 using System.Windows.Media;
-using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.Windows.Controls;
-using System.Windows.Shell;
-using System.Windows.Threading;
-
-using Microsoft.Win32;
 
 namespace DS_Lite_WPF
 {

@@ -1,8 +1,5 @@
-using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using System.Windows.Threading;
-using System.Windows.Resources;
 
 namespace DS_Lite_WPF
 {

@@ -1,15 +1,9 @@
 using System;
-using System.Linq;
 using System.Windows;
-using System.Windows.Automation;
-using System.Windows.Automation.Peers;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using System.Windows.Input;
 using System.Windows.Media;
-using System.Data.SQLite;   //2021-09-16 ADD for searching Cue & Channel value
 using System.Windows.Shapes;    //2021-09-27 for Path
-using System.Linq.Expressions;  //2022-08-22 for building ZoneGrid with special division percentage
 
 namespace DS_Lite_WPF {
     /// <summary>

@@ -1,16 +1,10 @@
 using System;
-using System.Media;
-using System.Resources;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Shapes;
-
-using Bindings;
-using Misc;
 using SQLite;
-using Utility;
 
 namespace DS_Lite_WPF
 {

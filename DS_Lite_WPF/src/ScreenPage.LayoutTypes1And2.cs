@@ -2,12 +2,9 @@ using System;
 using System.IO;
 using System.Windows;
 using System.Windows.Media;
-using System.Windows.Shapes;
 using System.Windows.Controls;
 
 using Utility;
-using Misc;
-using Bindings;
 
 using Path = System.Windows.Shapes.Path;
 

@@ -2,21 +2,12 @@ namespace DS_Lite_WPF
 {
     using System;
     using System.Collections.Generic;
-    using System.Drawing;
     using System.IO;
-    using System.Media;
     using System.Windows;
     using System.Windows.Automation.Peers;
     using System.Windows.Automation.Provider;
     using System.Windows.Controls;
-    using System.Windows.Controls.Primitives;
-    using System.Windows.Documents;
-    using System.Windows.Interop;
-    using System.Windows.Markup;
-    using System.Windows.Media;
     using System.Windows.Media.Imaging;
-    using System.Windows.Shapes;
-    using Misc;
     using Bindings;
     using SQLite;
 

@@ -1,20 +1,11 @@
 using System;
-using System.IO;
 using System.Text;
 using System.Windows;
 using System.Windows.Input;
-using System.Windows.Media;
-using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
-using System.Windows.Automation;
-using System.Windows.Automation.Peers;
-using System.Windows.Automation.Provider;
-using System.Windows.Interop;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using Utility;
 using SQLite;
-using Microsoft.Win32;
 
 
 namespace DS_Lite_WPF

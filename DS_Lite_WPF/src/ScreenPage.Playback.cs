@@ -1,25 +1,12 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Diagnostics;
-using System.Media;
 using System.Windows;
-using System.Windows.Automation.Peers;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using System.Windows.Shapes;
-using System.Windows.Documents;
-using System.Windows.Threading;
-using System.Windows.Markup;
-using System.Linq;
-using System.Threading;
-using System.Xml.Serialization;
 using SQLite;
 using Utility;
-using Microsoft.Win32;
-using System.Windows.Media.Animation;
 
 namespace DS_Lite_WPF
 {

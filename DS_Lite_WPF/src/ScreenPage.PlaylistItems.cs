@@ -1,17 +1,12 @@
 using System;
-using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 using Bindings;
 using SQLite;
-using Misc;
 using Utility;
 using Forms = System.Windows.Forms;
 using System.IO;
-using System.Collections.Generic;
-using System.Windows.Interop;
 
 
 namespace DS_Lite_WPF

@@ -1,9 +1,6 @@
 using System;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
-using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -13,9 +10,7 @@ using System.IO;
 using SQLite;
 using System.Diagnostics;
 using Bindings;
-using Misc;
 using Utility;
-using System.Windows.Interop;
 
 namespace DS_Lite_WPF
 {

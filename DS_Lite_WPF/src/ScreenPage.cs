@@ -1,18 +1,4 @@
-using System;
-using System.Net.NetworkInformation;
-using System.Security.AccessControl;
-using System.Security.Principal;
-using System.Xml.Schema;
-using System.Xml.Serialization;
-
-using System.Windows;
-using System.Windows.Interop;
-using System.Windows.Media.Animation;
 using System.Windows.Controls;
-using System.Windows.Shell;
-using System.Windows.Threading;
-
-using Microsoft.Win32;
 
 using Bindings;
 

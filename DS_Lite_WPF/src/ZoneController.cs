@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Text;
 using System.Threading;
-using System.Windows;
 using Bindings;
-using Utility;
 
 namespace DS_Lite_WPF
 {

@@ -1,21 +1,15 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
-using System.Linq;
 using System.Text;
-using Misc;
 using Bindings;
 using SQLite;
-using Utility;
 using System.IO;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using System.Windows.Media.Effects;
 using System.Windows.Input;
-using System.Windows.Controls.Primitives;
 
 namespace DS_Lite_WPF
 {
