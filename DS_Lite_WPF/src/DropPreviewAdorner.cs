@@ -48,35 +48,35 @@ namespace DS_Lite_WPF
             : base(adornedElement)
         {
             // Create a rectangular brush (VisualBrush) with the visual element(can be image or UIController)
-            VisualBrush brushs = new VisualBrush(adorningElement);
+            VisualBrush brush = new VisualBrush(adorningElement);
             // create Rectangle
             child = new Rectangle();
             // The copy takes the element's current RenderSize, so an element that has not been
             // laid out yet gives a 0x0 rectangle.
             child.Width = adorningElement.RenderSize.Width;
             child.Height = adorningElement.RenderSize.Height;
-            child.Fill = brushs;
+            child.Fill = brush;
 
             // Makes the brush pulse in opacity between 0.3 and 1 every second, forever, so the
             // preview blinks. The image constructor has no blink.
             DoubleAnimation blinkAnim = new DoubleAnimation(0.3, 1.0, new Duration(TimeSpan.FromSeconds(1.0)));
             blinkAnim.AutoReverse = true;
             blinkAnim.RepeatBehavior = RepeatBehavior.Forever;
-            brushs.BeginAnimation(Brush.OpacityProperty, blinkAnim);            
+            brush.BeginAnimation(Brush.OpacityProperty, blinkAnim);            
         }
 
         public DropPreviewAdorner(UIElement adornedElement, BitmapImage image)
             : base(adornedElement)
         {
-            ImageBrush brushs = new ImageBrush();
-            brushs.ImageSource = image;
+            ImageBrush brush = new ImageBrush();
+            brush.ImageSource = image;
             // create Rectangle
             child = new Rectangle();
             // The image's Width and Height are in device-independent units, derived from its DPI
             // rather than its pixel count.
             child.Width = image.Width;
             child.Height = image.Height;
-            child.Fill = brushs;
+            child.Fill = brush;
         }
 
         /// <summary>

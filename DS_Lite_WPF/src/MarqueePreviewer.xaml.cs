@@ -69,7 +69,7 @@ namespace DS_Lite_WPF
         public void Play(string variables)
         {
             this.textBlock_marquee.Visibility = System.Windows.Visibility.Visible;
-            textBolck_thumbnail.Visibility = System.Windows.Visibility.Hidden;
+            textBlock_thumbnail.Visibility = System.Windows.Visibility.Hidden;
 
             string[] variableArray = variables.Split(new char[] { '&' });
             this.ForeColor = (Color)ColorConverter.ConvertFromString(variableArray[0]);
@@ -85,7 +85,7 @@ namespace DS_Lite_WPF
             this.MarqueeText = Encoding.UTF8.GetString(Convert.FromBase64String(variableArray[10]));
 
             this.textBlock_marquee.DataContext = this.Direction;
-            this.textBolck_thumbnail.DataContext = this.Direction;
+            this.textBlock_thumbnail.DataContext = this.Direction;
 
             // Speed 0 must return here, because SetAnimation divides by speed and would produce an
             // infinite duration.
@@ -104,9 +104,9 @@ namespace DS_Lite_WPF
         /// display, font size 40, speed 4 gives 1600/40*2/4 = 20 s. Speed 0 divides by zero and
         /// yields infinity, which the final int cast does not turn into a sensible value.
         /// </summary>
-        public int GetDuration(string varables, double displayWidth, double displayHeight)
+        public int GetDuration(string variables, double displayWidth, double displayHeight)
         {
-            string[] variableArray = varables.Split(new char[] { '&' });
+            string[] variableArray = variables.Split(new char[] { '&' });
             string direction = variableArray[2];
             string fontFamily = variableArray[3];
             int fontSize = Convert.ToInt32(variableArray[4]);
@@ -121,14 +121,14 @@ namespace DS_Lite_WPF
             // wrapped height plus the display height.
             if (direction == "0" || direction == "1")
             {
-                double lineHeigth = 0;
+                double lineHeight = 0;
                 string displayText = null;
                 //display width.
-                int lineCount = GetLineCount(marqueeText, fontSize, fontFamily, displayWidth, ref lineHeigth, ref displayText);
-                double totalHeight = lineHeigth * lineCount + displayHeight;
+                int lineCount = GetLineCount(marqueeText, fontSize, fontFamily, displayWidth, ref lineHeight, ref displayText);
+                double totalHeight = lineHeight * lineCount + displayHeight;
 
-                double tatleFontHeight = totalHeight / fontSize;                
-                duration = tatleFontHeight * 2 / speed;
+                double totalFontHeight = totalHeight / fontSize;                
+                duration = totalFontHeight * 2 / speed;
             }
             else if (direction == "2" || direction == "3")
             {
@@ -517,7 +517,7 @@ namespace DS_Lite_WPF
         {
             this.Variables = variables;
             this.textBlock_marquee.Visibility = System.Windows.Visibility.Hidden;
-            textBolck_thumbnail.Visibility = System.Windows.Visibility.Visible;
+            textBlock_thumbnail.Visibility = System.Windows.Visibility.Visible;
 
             string[] variableArray = variables.Split(new char[] { '&' });
             this.ForeColor = (Color)ColorConverter.ConvertFromString(variableArray[0]);
@@ -533,27 +533,27 @@ namespace DS_Lite_WPF
             this.MarqueeText = Encoding.UTF8.GetString(Convert.FromBase64String(variableArray[10]));
 
             canvas_marquee.SetValue(Panel.BackgroundProperty, new SolidColorBrush(BackColor));
-            textBolck_thumbnail.SetValue(TextBlock.ForegroundProperty, new SolidColorBrush(ForeColor));
-            textBolck_thumbnail.SetValue(TextBlock.FontFamilyProperty, new System.Windows.Media.FontFamily(FontFamily));
-            textBolck_thumbnail.SetValue(TextBlock.FontSizeProperty, (double)FontSize);
+            textBlock_thumbnail.SetValue(TextBlock.ForegroundProperty, new SolidColorBrush(ForeColor));
+            textBlock_thumbnail.SetValue(TextBlock.FontFamilyProperty, new System.Windows.Media.FontFamily(FontFamily));
+            textBlock_thumbnail.SetValue(TextBlock.FontSizeProperty, (double)FontSize);
             if (IsBold)
             {
-                textBolck_thumbnail.FontWeight = FontWeights.Bold;
+                textBlock_thumbnail.FontWeight = FontWeights.Bold;
             }
             else
             {
-                textBolck_thumbnail.FontWeight = FontWeights.Normal;
+                textBlock_thumbnail.FontWeight = FontWeights.Normal;
             }
             if (IsItalic)
             {
-                textBolck_thumbnail.FontStyle = FontStyles.Italic;
+                textBlock_thumbnail.FontStyle = FontStyles.Italic;
             }
             else
             {
-                textBolck_thumbnail.FontStyle = FontStyles.Normal;
+                textBlock_thumbnail.FontStyle = FontStyles.Normal;
             }
 
-            textBolck_thumbnail.TextDecorations = null;
+            textBlock_thumbnail.TextDecorations = null;
             if (IsStrikeThrough && IsUnderline)
             {
                 var textDecorations = new TextDecorationCollection();
@@ -569,77 +569,77 @@ namespace DS_Lite_WPF
                 strikeThrough.PenThicknessUnit = System.Windows.TextDecorationUnit.FontRecommended;
                 textDecorations.Add(strikeThrough);
 
-                textBolck_thumbnail.TextDecorations = textDecorations;
+                textBlock_thumbnail.TextDecorations = textDecorations;
             }
             else
             {
                 if (IsStrikeThrough)
                 {
-                    textBolck_thumbnail.TextDecorations = TextDecorations.Strikethrough;
+                    textBlock_thumbnail.TextDecorations = TextDecorations.Strikethrough;
                 }
                 if (IsUnderline)
                 {
-                    textBolck_thumbnail.TextDecorations = TextDecorations.Underline;
+                    textBlock_thumbnail.TextDecorations = TextDecorations.Underline;
                 }
             }
 
             if (Direction == "0")
             {
-                textBolck_thumbnail.Width = canvas_marquee.ActualWidth;
-                textBolck_thumbnail.TextAlignment = TextAlignment.Center;
-                textBolck_thumbnail.TextWrapping = TextWrapping.Wrap;            
+                textBlock_thumbnail.Width = canvas_marquee.ActualWidth;
+                textBlock_thumbnail.TextAlignment = TextAlignment.Center;
+                textBlock_thumbnail.TextWrapping = TextWrapping.Wrap;            
                 
-                textBolck_thumbnail.Text = MarqueeText;
+                textBlock_thumbnail.Text = MarqueeText;
                 
-                textBolck_thumbnail.Margin = new Thickness(0, 0, 0, 0);
+                textBlock_thumbnail.Margin = new Thickness(0, 0, 0, 0);
 
-                textBolck_thumbnail.UpdateLayout();
+                textBlock_thumbnail.UpdateLayout();
                 
                 return;
             }
             if (Direction == "1")
             {
-                textBolck_thumbnail.Width = canvas_marquee.ActualWidth;
-                textBolck_thumbnail.TextWrapping = TextWrapping.Wrap;
-                textBolck_thumbnail.TextAlignment = TextAlignment.Center;
+                textBlock_thumbnail.Width = canvas_marquee.ActualWidth;
+                textBlock_thumbnail.TextWrapping = TextWrapping.Wrap;
+                textBlock_thumbnail.TextAlignment = TextAlignment.Center;
 
-                textBolck_thumbnail.Text = MarqueeText;
+                textBlock_thumbnail.Text = MarqueeText;
 
-                textBolck_thumbnail.Margin = new Thickness(0, 0, 0, 0);
+                textBlock_thumbnail.Margin = new Thickness(0, 0, 0, 0);
 
-                textBolck_thumbnail.UpdateLayout();
+                textBlock_thumbnail.UpdateLayout();
                 
                 return;
             }
             if (Direction == "2")
             {
-                textBolck_thumbnail.Width = this.GetLineWidth(MarqueeText, FontSize, FontFamily);
-                textBolck_thumbnail.TextWrapping = TextWrapping.NoWrap;
-                textBolck_thumbnail.TextAlignment = TextAlignment.Left;
+                textBlock_thumbnail.Width = this.GetLineWidth(MarqueeText, FontSize, FontFamily);
+                textBlock_thumbnail.TextWrapping = TextWrapping.NoWrap;
+                textBlock_thumbnail.TextAlignment = TextAlignment.Left;
                 
-                textBolck_thumbnail.Text = MarqueeText;
+                textBlock_thumbnail.Text = MarqueeText;
 
-                textBolck_thumbnail.UpdateLayout();
+                textBlock_thumbnail.UpdateLayout();
 
                 //top和bottom方向
-                double top = canvas_marquee.ActualHeight - textBolck_thumbnail.ActualHeight;
-                textBolck_thumbnail.Margin = new Thickness(0, top / 2, 0, 0);
+                double top = canvas_marquee.ActualHeight - textBlock_thumbnail.ActualHeight;
+                textBlock_thumbnail.Margin = new Thickness(0, top / 2, 0, 0);
                 
                 return;
             }
             if (Direction == "3")
             {
-                textBolck_thumbnail.Width = this.GetLineWidth(MarqueeText, FontSize, FontFamily);
-                textBolck_thumbnail.TextWrapping = TextWrapping.NoWrap;
-                textBolck_thumbnail.TextAlignment = TextAlignment.Left;
+                textBlock_thumbnail.Width = this.GetLineWidth(MarqueeText, FontSize, FontFamily);
+                textBlock_thumbnail.TextWrapping = TextWrapping.NoWrap;
+                textBlock_thumbnail.TextAlignment = TextAlignment.Left;
 
-                textBolck_thumbnail.Text = MarqueeText;
+                textBlock_thumbnail.Text = MarqueeText;
 
-                textBolck_thumbnail.UpdateLayout();
+                textBlock_thumbnail.UpdateLayout();
 
                 //top和bottom方向
-                double top = canvas_marquee.ActualHeight - textBolck_thumbnail.ActualHeight;
-                textBolck_thumbnail.Margin = new Thickness(0, top / 2, 0, 0);
+                double top = canvas_marquee.ActualHeight - textBlock_thumbnail.ActualHeight;
+                textBlock_thumbnail.Margin = new Thickness(0, top / 2, 0, 0);
 
                 return;
             }
@@ -654,15 +654,15 @@ namespace DS_Lite_WPF
         {
             if (Direction == "0" || Direction == "1")
             {
-                textBolck_thumbnail.Width = canvas_marquee.ActualWidth;
-                textBolck_thumbnail.TextAlignment = TextAlignment.Center;
-                textBolck_thumbnail.TextWrapping = TextWrapping.Wrap;            
+                textBlock_thumbnail.Width = canvas_marquee.ActualWidth;
+                textBlock_thumbnail.TextAlignment = TextAlignment.Center;
+                textBlock_thumbnail.TextWrapping = TextWrapping.Wrap;            
                 
-                textBolck_thumbnail.Text = MarqueeText;
+                textBlock_thumbnail.Text = MarqueeText;
                 
-                textBolck_thumbnail.Margin = new Thickness(0, 0, 0, 0);
+                textBlock_thumbnail.Margin = new Thickness(0, 0, 0, 0);
 
-                textBolck_thumbnail.UpdateLayout();
+                textBlock_thumbnail.UpdateLayout();
 
                 this.textBlock_marquee.Width = canvas_marquee.ActualWidth;
                 this.textBlock_marquee.TextAlignment = TextAlignment.Center;
@@ -678,9 +678,9 @@ namespace DS_Lite_WPF
             if (Direction == "2" || Direction == "3")
             {
                 //top和bottom方向
-                double top = canvas_marquee.ActualHeight - textBolck_thumbnail.ActualHeight;
-                textBolck_thumbnail.Margin = new Thickness(0, top / 2, 0, 0);
-                textBolck_thumbnail.UpdateLayout();
+                double top = canvas_marquee.ActualHeight - textBlock_thumbnail.ActualHeight;
+                textBlock_thumbnail.Margin = new Thickness(0, top / 2, 0, 0);
+                textBlock_thumbnail.UpdateLayout();
 
                 this.textBlock_marquee.Margin = new Thickness(0, top / 2, 0, 0);
                 this.textBlock_marquee.UpdateLayout();

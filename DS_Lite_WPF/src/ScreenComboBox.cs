@@ -70,10 +70,10 @@ namespace DS_Lite_WPF
                     // ContainerFromIndex returns null for rows whose containers have not been
                     // generated yet, such as before the first drop-down. Those rows are skipped
                     // here and wired again when the drop-down opens.
-                    ComboBoxItem comboxBoxItem = (ComboBoxItem)(this.ItemContainerGenerator.ContainerFromIndex(i));
-                    if (comboxBoxItem != null)
+                    ComboBoxItem comboBoxItem = (ComboBoxItem)(this.ItemContainerGenerator.ContainerFromIndex(i));
+                    if (comboBoxItem != null)
                     {
-                        ContentPresenter targetContentPresenter = FindVisualChild<ContentPresenter>(comboxBoxItem);
+                        ContentPresenter targetContentPresenter = FindVisualChild<ContentPresenter>(comboBoxItem);
                         if (targetContentPresenter != null)
                         {
                             DataTemplate dataTemplate = targetContentPresenter.ContentTemplate;
@@ -292,10 +292,10 @@ namespace DS_Lite_WPF
                 ScreenItem screenItem = this.Items[i] as ScreenItem;
                 if (screenItem.Status == "found" || screenItem.Status == "edit")
                 {
-                    ComboBoxItem comboxBoxItem = (ComboBoxItem)(this.ItemContainerGenerator.ContainerFromIndex(i));
-                    if (comboxBoxItem != null)
+                    ComboBoxItem comboBoxItem = (ComboBoxItem)(this.ItemContainerGenerator.ContainerFromIndex(i));
+                    if (comboBoxItem != null)
                     {
-                        ContentPresenter targetContentPresenter = FindVisualChild<ContentPresenter>(comboxBoxItem);
+                        ContentPresenter targetContentPresenter = FindVisualChild<ContentPresenter>(comboBoxItem);
                         if (targetContentPresenter != null)
                         {
                             DataTemplate dataTemplate = targetContentPresenter.ContentTemplate;
@@ -351,10 +351,10 @@ namespace DS_Lite_WPF
                 ScreenItem screenItem = this.Items[i] as ScreenItem;
                 if (screenItem.Status == "found" || screenItem.Status == "edit")
                 {
-                    ComboBoxItem comboxBoxItem = (ComboBoxItem)(this.ItemContainerGenerator.ContainerFromIndex(i));
-                    if (comboxBoxItem != null)
+                    ComboBoxItem comboBoxItem = (ComboBoxItem)(this.ItemContainerGenerator.ContainerFromIndex(i));
+                    if (comboBoxItem != null)
                     {
-                        ContentPresenter targetContentPresenter = FindVisualChild<ContentPresenter>(comboxBoxItem);
+                        ContentPresenter targetContentPresenter = FindVisualChild<ContentPresenter>(comboBoxItem);
                         if (targetContentPresenter != null)
                         {
                             DataTemplate dataTemplate = targetContentPresenter.ContentTemplate;
@@ -405,10 +405,10 @@ namespace DS_Lite_WPF
                     ScreenItem screenItem = this.Items[i] as ScreenItem;
                     if (screenItem.Status == "found" || screenItem.Status == "edit")
                     {
-                        ComboBoxItem comboxBoxItem = (ComboBoxItem)(this.ItemContainerGenerator.ContainerFromIndex(i));
-                        if (comboxBoxItem != null)
+                        ComboBoxItem comboBoxItem = (ComboBoxItem)(this.ItemContainerGenerator.ContainerFromIndex(i));
+                        if (comboBoxItem != null)
                         {
-                            ContentPresenter targetContentPresenter = FindVisualChild<ContentPresenter>(comboxBoxItem);
+                            ContentPresenter targetContentPresenter = FindVisualChild<ContentPresenter>(comboBoxItem);
                             if (targetContentPresenter != null)
                             {
                                 DataTemplate dataTemplate = targetContentPresenter.ContentTemplate;
@@ -464,10 +464,10 @@ namespace DS_Lite_WPF
                     ScreenItem screenItem = this.Items[i] as ScreenItem;
                     if (screenItem.Status == "found" || screenItem.Status == "edit")
                     {
-                        ComboBoxItem comboxBoxItem = (ComboBoxItem)(this.ItemContainerGenerator.ContainerFromIndex(i));
-                        if (comboxBoxItem != null)
+                        ComboBoxItem comboBoxItem = (ComboBoxItem)(this.ItemContainerGenerator.ContainerFromIndex(i));
+                        if (comboBoxItem != null)
                         {
-                            ContentPresenter targetContentPresenter = FindVisualChild<ContentPresenter>(comboxBoxItem);
+                            ContentPresenter targetContentPresenter = FindVisualChild<ContentPresenter>(comboBoxItem);
                             if (targetContentPresenter != null)
                             {
                                 DataTemplate dataTemplate = targetContentPresenter.ContentTemplate;

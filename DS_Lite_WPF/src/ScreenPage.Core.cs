@@ -602,8 +602,8 @@ namespace DS_Lite_WPF
 
         private void button_edit_playlist_Click(object sender, RoutedEventArgs e)
         {
-            InitializeUserSenario();
-            // The click has checked the button already, so InitializeUserSenario leaves it.
+            InitializeUserScenario();
+            // The click has checked the button already, so InitializeUserScenario leaves it.
             button_edit_playlist.IsChecked = true;
             RenderImageLayout(true);
             if (m_selectedZone != null)

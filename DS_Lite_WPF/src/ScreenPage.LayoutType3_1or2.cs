@@ -23,20 +23,20 @@ namespace DS_Lite_WPF {
             // The template is looked up by the concatenated layout and sub type, for example
             // layout 3 and sub type 1 give key "31". The key comes from m_currentScreen, not from
             // the subType argument, so the caller must set SubType first.
-            string Template_type3_1or2_boundaray = null;
-            SQLite.DSLiteDatabaseAPI.GetTemplate(m_currentScreen.ID, boundary, ref Template_type3_1or2_boundaray);
+            string Template_type3_1or2_boundary = null;
+            SQLite.DSLiteDatabaseAPI.GetTemplate(m_currentScreen.ID, boundary, ref Template_type3_1or2_boundary);
 
             // The defaults add up to 100, so the three zones fill the whole screen. A saved
             // template must keep the same rule, or the last zone will not end at 100.
             int widthPercentage_A = 33;
             int widthPercentage_B = 34;
             int widthPercentage_C = 33;
-            if (!string.IsNullOrEmpty(Template_type3_1or2_boundaray))
+            if (!string.IsNullOrEmpty(Template_type3_1or2_boundary))
             {
                 // The template format is "A;B;C" as whole percentages, the same string written by
                 // the drag-completed handler. Fewer than three parts throws
                 // IndexOutOfRangeException, and a non-numeric part throws FormatException.
-                string[] tmp = Template_type3_1or2_boundaray.Split(';');
+                string[] tmp = Template_type3_1or2_boundary.Split(';');
                 widthPercentage_A = Convert.ToInt32(tmp[0]);
                 widthPercentage_B = Convert.ToInt32(tmp[1]);
                 widthPercentage_C = Convert.ToInt32(tmp[2]);
@@ -207,19 +207,19 @@ namespace DS_Lite_WPF {
                     // at indices 0, 2 and 4.
                     ColumnDefinition col0 = new ColumnDefinition();
                     col0.Width = new GridLength(zp0.Width_PT, GridUnitType.Star);
-                    ColumnDefinition col_spliter0 = new ColumnDefinition();
-                    col_spliter0.Width = new GridLength(3, GridUnitType.Pixel);
+                    ColumnDefinition col_splitter0 = new ColumnDefinition();
+                    col_splitter0.Width = new GridLength(3, GridUnitType.Pixel);
                     ColumnDefinition col1 = new ColumnDefinition();
                     col1.Width = new GridLength(zp1.Width_PT, GridUnitType.Star);
-                    ColumnDefinition col_spliter1 = new ColumnDefinition();
-                    col_spliter1.Width = new GridLength(3, GridUnitType.Pixel);
+                    ColumnDefinition col_splitter1 = new ColumnDefinition();
+                    col_splitter1.Width = new GridLength(3, GridUnitType.Pixel);
                     ColumnDefinition col2 = new ColumnDefinition();
                     col2.Width = new GridLength(zp2.Width_PT, GridUnitType.Star);
 
                     m_currentGrid.ColumnDefinitions.Add(col0);
-                    m_currentGrid.ColumnDefinitions.Add(col_spliter0);
+                    m_currentGrid.ColumnDefinitions.Add(col_splitter0);
                     m_currentGrid.ColumnDefinitions.Add(col1);
-                    m_currentGrid.ColumnDefinitions.Add(col_spliter1);
+                    m_currentGrid.ColumnDefinitions.Add(col_splitter1);
                     m_currentGrid.ColumnDefinitions.Add(col2);
 
                     Grid.SetRow(zp0, 0);
@@ -307,19 +307,19 @@ namespace DS_Lite_WPF {
                     // splitter, zone. The row zones sit at indices 0, 2 and 4.
                     RowDefinition row0 = new RowDefinition();
                     row0.Height = new GridLength(zp0.Height_PT, GridUnitType.Star);
-                    RowDefinition row_spliter0 = new RowDefinition();
-                    row_spliter0.Height = new GridLength(3, GridUnitType.Pixel);
+                    RowDefinition row_splitter0 = new RowDefinition();
+                    row_splitter0.Height = new GridLength(3, GridUnitType.Pixel);
                     RowDefinition row1 = new RowDefinition();
                     row1.Height = new GridLength(zp1.Height_PT, GridUnitType.Star);
-                    RowDefinition row_spliter1 = new RowDefinition();
-                    row_spliter1.Height = new GridLength(3, GridUnitType.Pixel);
+                    RowDefinition row_splitter1 = new RowDefinition();
+                    row_splitter1.Height = new GridLength(3, GridUnitType.Pixel);
                     RowDefinition row2 = new RowDefinition();
                     row2.Height = new GridLength(zp2.Height_PT, GridUnitType.Star);
 
                     m_currentGrid.RowDefinitions.Add(row0);
-                    m_currentGrid.RowDefinitions.Add(row_spliter0);
+                    m_currentGrid.RowDefinitions.Add(row_splitter0);
                     m_currentGrid.RowDefinitions.Add(row1);
-                    m_currentGrid.RowDefinitions.Add(row_spliter1);
+                    m_currentGrid.RowDefinitions.Add(row_splitter1);
                     m_currentGrid.RowDefinitions.Add(row2);
 
                     Grid.SetRow(zp0, 0);
@@ -424,7 +424,7 @@ namespace DS_Lite_WPF {
         private void gridSplitter_Type3_1or2_DragCompleted(object sender, DragCompletedEventArgs e)
         {
             //2021-10-15 for recode percentage
-            string Template_type3_1or2_boundaray = null;
+            string Template_type3_1or2_boundary = null;
             // The switch uses m_currentScreen.SubType, which must match the grid that was built.
             // Sub type 1 reads ColumnDefinitions and sub type 2 reads RowDefinitions, so a
             // mismatch throws on the index.
@@ -456,8 +456,8 @@ namespace DS_Lite_WPF {
 
                     // This is saved in the same "A;B;C" format that ArrangeLayoutType3_1or2
                     // parses.
-                    Template_type3_1or2_boundaray = zp0.Width_PT.ToString() + ";" + zp1.Width_PT.ToString() + ";" + zp2.Width_PT.ToString();
-                    SQLite.DSLiteDatabaseAPI.UpdateTemplate(m_currentScreen.ID, "31", Template_type3_1or2_boundaray);
+                    Template_type3_1or2_boundary = zp0.Width_PT.ToString() + ";" + zp1.Width_PT.ToString() + ";" + zp2.Width_PT.ToString();
+                    SQLite.DSLiteDatabaseAPI.UpdateTemplate(m_currentScreen.ID, "31", Template_type3_1or2_boundary);
                     break;
                 case 2:
                     RowDefinition row0 = m_currentGrid.RowDefinitions[0];
@@ -479,8 +479,8 @@ namespace DS_Lite_WPF {
                     zp32_2.Height_PT = 100 - zp32_2.Top_PT;
                     SQLite.DSLiteDatabaseAPI.UpdateZone(zp32_2.ID, zp32_2.Left_PT.ToString(), zp32_2.Top_PT.ToString(), zp32_2.Width_PT.ToString(), zp32_2.Height_PT.ToString());
 
-                    Template_type3_1or2_boundaray = zp32_0.Height_PT.ToString() + ";" + zp32_1.Height_PT.ToString() + ";" + zp32_2.Height_PT.ToString();
-                    SQLite.DSLiteDatabaseAPI.UpdateTemplate(m_currentScreen.ID, "32", Template_type3_1or2_boundaray);
+                    Template_type3_1or2_boundary = zp32_0.Height_PT.ToString() + ";" + zp32_1.Height_PT.ToString() + ";" + zp32_2.Height_PT.ToString();
+                    SQLite.DSLiteDatabaseAPI.UpdateTemplate(m_currentScreen.ID, "32", Template_type3_1or2_boundary);
                     break;
                 default:
                     break;
@@ -559,8 +559,8 @@ namespace DS_Lite_WPF {
         {
             //取得現在update所需的height資訊
             string boundary = string.Format("{0}{1}", m_currentScreen.LayoutType, m_currentScreen.SubType);
-            string Template_type3_3or4_boundaray = null;
-            SQLite.DSLiteDatabaseAPI.GetTemplate(m_currentScreen.ID, boundary, ref Template_type3_3or4_boundaray);
+            string Template_type3_3or4_boundary = null;
+            SQLite.DSLiteDatabaseAPI.GetTemplate(m_currentScreen.ID, boundary, ref Template_type3_3or4_boundary);
             //將percentage補回來
 
             #region 03
@@ -575,9 +575,9 @@ namespace DS_Lite_WPF {
                 int widthPercentage_Left = 80;
                 int widthPercentage_Right = 20;
                 int bottomPercentage = 20;
-                if (!string.IsNullOrEmpty(Template_type3_3or4_boundaray))
+                if (!string.IsNullOrEmpty(Template_type3_3or4_boundary))
                 {
-                    string[] percentages0 = Template_type3_3or4_boundaray.Split(';');
+                    string[] percentages0 = Template_type3_3or4_boundary.Split(';');
                     string[] headPercentagePair = percentages0[0].Split(':');
                     heightPercentage = Convert.ToInt32(headPercentagePair[0]);
                     string[] widthPercentages = headPercentagePair[1].Split(',');
@@ -639,9 +639,9 @@ namespace DS_Lite_WPF {
                 int widthPercentage_Left = 80;
                 int widthPercentage_Right = 20;
                 int bottomPercentage = 80;
-                if (!string.IsNullOrEmpty(Template_type3_3or4_boundaray))
+                if (!string.IsNullOrEmpty(Template_type3_3or4_boundary))
                 {
-                    string[] percentages0 = Template_type3_3or4_boundaray.Split(';');
+                    string[] percentages0 = Template_type3_3or4_boundary.Split(';');
                     string[] headPercentagePair = percentages0[0].Split(':');
                     heightPercentage = Convert.ToInt32(headPercentagePair[0]);
                     string[] bottomPercentagePair = percentages0[1].Split(':');

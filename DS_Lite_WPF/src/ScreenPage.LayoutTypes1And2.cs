@@ -101,7 +101,7 @@ namespace DS_Lite_WPF
                 // The user scenario is rebuilt only while the second playlist tab is open.
                 if (tabControl_playlist.SelectedIndex == 1)
                 {
-                    InitializeUserSenario();
+                    InitializeUserScenario();
                 }
 
                 // Canvas, layout and mute state are reloaded for the newly chosen screen before

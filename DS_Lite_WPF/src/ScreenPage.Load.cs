@@ -163,13 +163,13 @@ namespace DS_Lite_WPF
             // just bound.
             comboBox_screen.UpdateLayout();
             comboBox_screen.SelectedIndex = index;
-            InitializeUserSenario();
+            InitializeUserScenario();
         }
         /// <summary>
         /// Puts the page into playlist-editing mode, with all layout-resizing handles hidden and
         /// disabled.
         /// </summary>
-        private void InitializeUserSenario()
+        private void InitializeUserScenario()
         {
             // Toggling through the automation peer changes the state the same way a user click
             // would, so the button's own checked handling runs. A button already checked (and

@@ -846,7 +846,7 @@ namespace DS_Lite_WPF
                 // happens before the canvas and layout are reloaded for the new screen.
                 if (tabControl_playlist.SelectedIndex == 1)
                 {
-                    InitializeUserSenario();
+                    InitializeUserScenario();
                 }
                 
                 LoadCanvas();

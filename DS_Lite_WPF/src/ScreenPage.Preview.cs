@@ -326,7 +326,7 @@ namespace DS_Lite_WPF
 
                 // Locks the editing controls before any zone is touched. If a later step throws,
                 // the page stays locked and the error is logged.
-                DisableZoneComponnents();
+                DisableZoneComponents();
 
                 // 关闭当前所有Zone的预览窗口
                 for (int i = 0; i < m_zoneList.Count; i++)
@@ -373,9 +373,9 @@ namespace DS_Lite_WPF
 
         /// <summary>
         /// Greys out and disables everything that could change the zone during a preview.
-        /// EnableZoneComponnents undoes exactly this set, so keep the two in step.
+        /// EnableZoneComponents undoes exactly this set, so keep the two in step.
         /// </summary>
-        private void DisableZoneComponnents()
+        private void DisableZoneComponents()
         {
             toggleButton_zone_preview.Content = this.FindResource("screen_zone_preview_close");
 
@@ -446,7 +446,7 @@ namespace DS_Lite_WPF
                     return;
                 }
 
-                EnableZoneComponnents();
+                EnableZoneComponents();
 
                 // Same stop order as when previews are cleared before a new one starts.
                 m_selectedZone.ShowLogo();
@@ -469,10 +469,10 @@ namespace DS_Lite_WPF
         }
 
         /// <summary>
-        /// Undoes DisableZoneComponnents. Colours return to white and the masks go back to z-index
+        /// Undoes DisableZoneComponents. Colours return to white and the masks go back to z-index
         /// 0.
         /// </summary>
-        private void EnableZoneComponnents()
+        private void EnableZoneComponents()
         {
             toggleButton_zone_preview.Content = this.FindResource("screen_zone_preview");
 

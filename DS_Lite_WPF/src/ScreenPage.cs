@@ -39,7 +39,7 @@ namespace DS_Lite_WPF
 
         #region Delegates
 
-        public delegate void AccessListBoxItemEventhander();
+        public delegate void AccessListBoxItemEventHandler();
 
         public delegate void ClosePlayButtonEventHandler();
 

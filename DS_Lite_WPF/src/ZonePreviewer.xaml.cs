@@ -203,7 +203,7 @@ namespace DS_Lite_WPF
             image_logo.Visibility = Visibility.Collapsed;
             // During a once-only pass the focus border is left as it is. Otherwise starting an
             // item clears it.
-            if (!JustOnce) retangle_focus.Stroke = m_unselectedBrush;
+            if (!JustOnce) rectangle_focus.Stroke = m_unselectedBrush;
             marqueePreviewer_zone.Visibility = Visibility.Collapsed;
             image_zone.Visibility = Visibility.Collapsed;
             mediaElement_zone.Visibility = Visibility.Visible;
@@ -243,7 +243,7 @@ namespace DS_Lite_WPF
         public void PlayImage(string filePath, int angle)
         {
             image_logo.Visibility = Visibility.Collapsed;
-            if (!JustOnce) retangle_focus.Stroke = m_unselectedBrush;
+            if (!JustOnce) rectangle_focus.Stroke = m_unselectedBrush;
             marqueePreviewer_zone.Visibility = Visibility.Collapsed;
             mediaElement_zone.Visibility = Visibility.Collapsed;
             image_zone.Visibility = Visibility.Visible;
@@ -287,7 +287,7 @@ namespace DS_Lite_WPF
         public void PlayMarquee(string variables)
         {
             image_logo.Visibility = Visibility.Collapsed;
-            if (!JustOnce) retangle_focus.Stroke = m_unselectedBrush;
+            if (!JustOnce) rectangle_focus.Stroke = m_unselectedBrush;
             marqueePreviewer_zone.Visibility = Visibility.Visible;
             mediaElement_zone.Visibility = Visibility.Collapsed;
             image_zone.Visibility = Visibility.Collapsed;
@@ -376,7 +376,7 @@ namespace DS_Lite_WPF
         {
             image_logo.Visibility = Visibility.Collapsed;
             // In layout mode the selection border is kept while a thumbnail is shown.
-            if (!IsLayoutMode) retangle_focus.Stroke = m_unselectedBrush;
+            if (!IsLayoutMode) rectangle_focus.Stroke = m_unselectedBrush;
             marqueePreviewer_zone.Visibility = Visibility.Collapsed;
             mediaElement_zone.Visibility = Visibility.Collapsed;
             image_zone.Visibility = Visibility.Collapsed;
@@ -414,7 +414,7 @@ namespace DS_Lite_WPF
         public void ShowMarqueeThumbnail(string variables)
         {
             image_logo.Visibility = Visibility.Collapsed;
-            if (!IsLayoutMode) retangle_focus.Stroke = m_unselectedBrush;
+            if (!IsLayoutMode) rectangle_focus.Stroke = m_unselectedBrush;
             marqueePreviewer_zone.Visibility = Visibility.Visible;
             mediaElement_zone.Visibility = Visibility.Collapsed;
             image_zone.Visibility = Visibility.Collapsed;
@@ -427,13 +427,13 @@ namespace DS_Lite_WPF
         {
             if (IsSelected)
             {
-                retangle_focus.Stroke = m_selectedBrush;
+                rectangle_focus.Stroke = m_selectedBrush;
                 label_title.Background = m_selectedBrush;
                 label_title.BorderThickness = new Thickness(0.0);
             }
             else
             {
-                retangle_focus.Stroke = m_unselectedBrush;
+                rectangle_focus.Stroke = m_unselectedBrush;
                 label_title.Background = m_unselectedBrush;
                 label_title.BorderThickness = new Thickness(1.0);
                 label_title.BorderBrush = Brushes.White;
@@ -550,13 +550,13 @@ namespace DS_Lite_WPF
             {
                 if (IsSelected)
                 {
-                    retangle_focus.Stroke = m_selectedBrush;
+                    rectangle_focus.Stroke = m_selectedBrush;
                     label_title.Background = m_selectedBrush;
                     label_title.BorderThickness = new Thickness(0.0);
                 }
                 else
                 {
-                    retangle_focus.Stroke = m_unselectedBrush;
+                    rectangle_focus.Stroke = m_unselectedBrush;
                     label_title.Background = m_unselectedBrush;
                     label_title.BorderThickness = new Thickness(1.0);
                     label_title.BorderBrush = Brushes.White;
@@ -631,7 +631,7 @@ namespace DS_Lite_WPF
         public void Reset()
         {
             IsSelected = false;
-            retangle_focus.Stroke = m_unselectedBrush;
+            rectangle_focus.Stroke = m_unselectedBrush;
             label_title.Background = m_unselectedBrush;
             label_title.BorderThickness = new Thickness(1.0);
             label_title.BorderBrush = Brushes.White;
@@ -639,7 +639,7 @@ namespace DS_Lite_WPF
 
         public void ClearBorder()
         {
-            retangle_focus.Stroke = m_unselectedBrush;
+            rectangle_focus.Stroke = m_unselectedBrush;
         }
 
         /// <summary>
@@ -647,7 +647,7 @@ namespace DS_Lite_WPF
         /// </summary>
         public void FocusTitle()
         {
-            retangle_focus.Stroke = m_unselectedBrush;
+            rectangle_focus.Stroke = m_unselectedBrush;
             label_title.Background = m_selectedBrush;
             label_title.BorderThickness = new Thickness(0.0);
         }
