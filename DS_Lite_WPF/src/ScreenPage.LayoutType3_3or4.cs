@@ -30,18 +30,18 @@ namespace DS_Lite_WPF
 
             // The method expects at least three entries in the zone list; a missing one throws and
             // a non-ZonePreviewer entry yields null.
-            ZonePreviewer zoneA = m_zoneList[0] as ZonePreviewer;
+            ZonePreviewer zoneA = m_zoneList[0];
             zoneA.ZoneName = "A";
             // NaN removes fixed sizes so each zone stretches to fill its grid cells.
             zoneA.Width = double.NaN;
             zoneA.Height = double.NaN;
 
-            ZonePreviewer zoneB = m_zoneList[1] as ZonePreviewer;
+            ZonePreviewer zoneB = m_zoneList[1];
             zoneB.ZoneName = "B";
             zoneB.Width = double.NaN;
             zoneB.Height = double.NaN;
 
-            ZonePreviewer zoneC = m_zoneList[2] as ZonePreviewer;
+            ZonePreviewer zoneC = m_zoneList[2];
             zoneC.ZoneName = "C";
             zoneC.Width = double.NaN;
             zoneC.Height = double.NaN;
@@ -431,7 +431,7 @@ namespace DS_Lite_WPF
         {
             for (int i = 0; i < m_zoneList.Count; i++)
             {
-                ZonePreviewer zone = m_zoneList[i] as ZonePreviewer;
+                ZonePreviewer zone = m_zoneList[i];
 
                 if (zone != null)
                 {
@@ -466,7 +466,7 @@ namespace DS_Lite_WPF
                     RowDefinition rowA = m_currentGrid.RowDefinitions[0];
                     RowDefinition rowC = m_currentGrid.RowDefinitions[2];
 
-                    ZonePreviewer zoneA = m_zoneList[0] as ZonePreviewer;
+                    ZonePreviewer zoneA = m_zoneList[0];
                     // Star widths are relative weights, not pixels, so the percent is the left
                     // column's share of both star columns; the 3-pixel splitter column is
                     // excluded. Example: weights 1.5 and 0.5 give 1.5*100/2.0 = 75.
@@ -477,7 +477,7 @@ namespace DS_Lite_WPF
 
                     DSLiteDatabaseAPI.UpdateZone(zoneA.ID, zoneA.Left_PT.ToString(), zoneA.Top_PT.ToString(), zoneA.Width_PT.ToString(), zoneA.Height_PT.ToString());
 
-                    ZonePreviewer zoneB = m_zoneList[1] as ZonePreviewer;
+                    ZonePreviewer zoneB = m_zoneList[1];
                     // Zone B always starts where zone A ends and takes the rest of the width, so
                     // the two widths always add to 100 even after rounding.
                     zoneB.Left_PT = zoneA.Width_PT;
@@ -485,7 +485,7 @@ namespace DS_Lite_WPF
                     zoneB.Height_PT = zoneA.Height_PT;
                     DSLiteDatabaseAPI.UpdateZone(zoneB.ID, zoneB.Left_PT.ToString(), zoneB.Top_PT.ToString(), zoneB.Width_PT.ToString(), zoneB.Height_PT.ToString());
 
-                    ZonePreviewer zoneC = m_zoneList[2] as ZonePreviewer;
+                    ZonePreviewer zoneC = m_zoneList[2];
                     // Zone C's top is taken from zone A's height, so with A at 40 percent C starts
                     // at 40 and is 60 high.
                     zoneC.Top_PT = zoneA.Height_PT;
@@ -506,13 +506,13 @@ namespace DS_Lite_WPF
                     RowDefinition rowA2 = m_currentGrid.RowDefinitions[0];
                     RowDefinition rowC2 = m_currentGrid.RowDefinitions[2];
 
-                    ZonePreviewer zoneA2 = m_zoneList[0] as ZonePreviewer;
+                    ZonePreviewer zoneA2 = m_zoneList[0];
                     // In subtype 4 row 0 belongs to zone A alone, so only its height comes from
                     // the grid; its width and left stay as stored.
                     zoneA2.Height_PT = Convert.ToInt32(rowA2.Height.Value * 100.0 / (rowA2.Height.Value + rowC2.Height.Value));
                     DSLiteDatabaseAPI.UpdateZone(zoneA2.ID, zoneA2.Left_PT.ToString(), zoneA2.Top_PT.ToString(), zoneA2.Width_PT.ToString(), zoneA2.Height_PT.ToString());
 
-                    ZonePreviewer zoneB2 = m_zoneList[1] as ZonePreviewer;
+                    ZonePreviewer zoneB2 = m_zoneList[1];
                     zoneB2.Top_PT = zoneA2.Height_PT;
                     // Columns 0 and 2 here belong to zones B and C in the bottom row, so the
                     // column share sets B's width, not A's.
@@ -520,7 +520,7 @@ namespace DS_Lite_WPF
                     zoneB2.Height_PT = 100 - zoneA2.Height_PT;
                     DSLiteDatabaseAPI.UpdateZone(zoneB2.ID, zoneB2.Left_PT.ToString(), zoneB2.Top_PT.ToString(), zoneB2.Width_PT.ToString(), zoneB2.Height_PT.ToString());
 
-                    ZonePreviewer zoneC2 = m_zoneList[2] as ZonePreviewer;
+                    ZonePreviewer zoneC2 = m_zoneList[2];
                     // Zone C is placed right after B and fills the rest, so B and C widths always
                     // sum to 100.
                     zoneC2.Left_PT = zoneB2.Width_PT;
@@ -543,7 +543,7 @@ namespace DS_Lite_WPF
             // Marquees are refreshed after the database update so they use the new sizes.
             for (int i = 0; i < m_zoneList.Count; i++)
             {
-                ZonePreviewer zone = m_zoneList[i] as ZonePreviewer;
+                ZonePreviewer zone = m_zoneList[i];
 
                 if (zone != null)
                 {
@@ -661,7 +661,7 @@ namespace DS_Lite_WPF
                     // so the list indexes stay valid during the loop.
                     for (int i = 3; i < m_zoneList.Count; i++)
                     {
-                        ZonePreviewer zone = m_zoneList[i] as ZonePreviewer;
+                        ZonePreviewer zone = m_zoneList[i];
 
                         if (zone != null)
                         {
@@ -728,7 +728,7 @@ namespace DS_Lite_WPF
                 {
                     for (int i = 3; i < m_zoneList.Count; i++)
                     {
-                        ZonePreviewer zone = m_zoneList[i] as ZonePreviewer;
+                        ZonePreviewer zone = m_zoneList[i];
 
                         if (zone != null)
                         {

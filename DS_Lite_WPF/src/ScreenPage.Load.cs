@@ -800,7 +800,7 @@ namespace DS_Lite_WPF
             zonePreviewer.PreviewHeight = m_currentGrid.Height;
             // The stored length is this computed scroll duration, so a change in font, speed or
             // text changes it.
-            item.TotalLength = (double)zonePreviewer.GetMarqueeDuration(GetMarqueeVariables(item, m_currentGrid.Width, m_currentScreen.Width));
+            item.TotalLength = zonePreviewer.GetMarqueeDuration(GetMarqueeVariables(item, m_currentGrid.Width, m_currentScreen.Width));
 
             if (DSLiteDatabaseAPI.InsertMarquee(item.ID,
                                                 item.Type,

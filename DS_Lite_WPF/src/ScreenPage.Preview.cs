@@ -623,7 +623,7 @@ namespace DS_Lite_WPF
                                     }
                                     // Only the selected zone's items get a new Duration text.
                                     // Other zones store just TotalLength.
-                                    item.Duration = TimeUtility.SecondsToTimeString2((double)item.TotalLength);
+                                    item.Duration = TimeUtility.SecondsToTimeString2(item.TotalLength);
                                     // A nonzero return means the update failed. The failure is
                                     // logged and the loop goes on with the next marquee.
                                     if (DSLiteDatabaseAPI.UpdateMarqueeLength(item.ID, item.TotalLength.ToString()) != 0)

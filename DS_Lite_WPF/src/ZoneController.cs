@@ -171,7 +171,7 @@ namespace DS_Lite_WPF
             MeterialItem currentMaterial = m_validList[0];
             // A slot lasts TotalLength plus one second; a 10-second clip whose slot started at
             // 12:00:00 expires at 12:00:11.
-            ExpiredTime = CurrentTime.AddSeconds((double)currentMaterial.TotalLength + 1.0);
+            ExpiredTime = CurrentTime.AddSeconds(currentMaterial.TotalLength + 1.0);
             TimeSpan diff = DateTime.Now.Subtract(ExpiredTime);
             if (diff.TotalSeconds < 0)
             {
@@ -203,7 +203,7 @@ namespace DS_Lite_WPF
         {
             MeterialItem currentMaterial = m_validList[CurrentIndex];
 
-            ExpiredTime = CurrentTime.AddSeconds((double)currentMaterial.TotalLength + 1.0);
+            ExpiredTime = CurrentTime.AddSeconds(currentMaterial.TotalLength + 1.0);
             TimeSpan diff = DateTime.Now.Subtract(ExpiredTime);
 
             if (diff.TotalSeconds < 0)

@@ -274,7 +274,7 @@ namespace DS_Lite_WPF
             TransformedBitmap tb = new TransformedBitmap();
             // The angle rotates the bitmap itself, so the stretch applies to the rotated size.
             // TransformedBitmap accepts only multiples of 90 degrees.
-            RotateTransform transform = new RotateTransform((double)angle);
+            RotateTransform transform = new RotateTransform(angle);
             tb.BeginInit();
             tb.Source = bitmapImage;
             tb.Transform = transform;
