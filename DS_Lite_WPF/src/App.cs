@@ -40,19 +40,19 @@ public class App : Application
 			int processHandle = WindowCommunicationUtility.GetProcessHandle(fileNameWithoutExtension);
 			if (processHandle != 0)
 			{
-				m_CDS.dwData = (IntPtr)0;
+				m_CDS.dwData = IntPtr.Zero;
 				m_CDS.lpData = "normal";
 				// The extra byte counts the string's terminating null.
 				m_CDS.cbData = "normal".Length + 1;
-				// 74 is WM_COPYDATA, which asks the running copy to restore its window with the
+				// WM_COPYDATA asks the running copy to restore its window with the
 				// text "normal".
-				WindowCommunicationUtility.SendMessage(processHandle, 74, 0, ref m_CDS);
+				WindowCommunicationUtility.SendMessage(processHandle, WindowCommunicationUtility.WM_COPYDATA, 0, ref m_CDS);
 			}
 			// Only the first process that has a main window is brought forward, and this copy then
 			// shuts down, also when the running copy has no window to show.
 			foreach (Process item in Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName).Where((Process p) => p.MainWindowHandle != IntPtr.Zero))
 			{
-				ShowWindow(item.MainWindowHandle, 1);
+				ShowWindow(item.MainWindowHandle, SW_SHOWNORMAL);
 				break;
 			}
 			Current.Shutdown();

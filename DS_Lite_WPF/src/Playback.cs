@@ -329,7 +329,7 @@ namespace DS_Lite_WPF
                     return;
                 }
 
-                m_CDS.dwData = (IntPtr)0; // lpData 的自訂型態資料
+                m_CDS.dwData = IntPtr.Zero; // lpData 的自訂型態資料
                 m_CDS.lpData = command;
                 // Length in bytes under the system default code page, plus one for the terminating
                 // null character.
